@@ -1,0 +1,10 @@
+namespace Harvester
+{
+    /// <summary>
+    /// Empty class with no members or use.
+    /// </summary>
+    class Todo
+    {
+
+    }
+}
