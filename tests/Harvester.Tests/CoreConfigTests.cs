@@ -1,0 +1,121 @@
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using BayesClassifier;
+using HarvesterCore;
+using HarvesterCore.activation;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Harvester.Tests
+{
+    public class CoreConfigTests
+    {
+        [Fact]
+        public void MaskFindsAddressesInTextOrHtmlAndSubstitutes()
+        {
+            const string text = "Write to info@shop.it today";
+            const string html = "<p>Write to info@shop.it today</p><a href=\"mailto:sales@shop.it\">Sales</a>";
+            var mask = new CoreMaskConfiguration { Mask = @"(\w+)@(\w+)\.it" };
+
+            Assert.Equal(new[] { "info@shop.it" }, new ResolverMask(mask, html).process(text).Select(m => m.Value));
+            mask.ModeHTML = true;
+            mask.Substitute = "$1 at $2";
+            var found = new ResolverMask(mask, html).process(text);
+            Assert.Equal(new[] { "info at shop", "sales at shop" }, found.Select(m => m.Value));
+            Assert.Equal("sales", found[1].Groups[0].Value);
+
+            mask.Mask = "(unclosed";
+            Assert.ThrowsAny<System.ArgumentException>(() => new ResolverMask(mask, ""));
+        }
+
+        [Fact]
+        public void RegionMaskPicksItsRegionInsideTheBase()
+        {
+            var regions = new CoreRegionsConfiguration { Base = "Address:[^\n]*" };
+            regions.Add(new CoreRegionConfiguration { Name = "North", Mask = "Milano|Torino" });
+            regions.Add(new CoreRegionConfiguration { Name = "South", Mask = "Napoli" });
+            const string text = "Address: via Roma 1, Milano\nShipped from Napoli";
+            var resolver = new ResolverRegion();
+            resolver.setBase(regions);
+
+            resolver.Process(text);
+
+            Assert.Equal(new[] { "North" }, resolver.Items.Select(r => r.Name));
+            Assert.Equal(new[] { "North" }, ResolverRegion.Find(regions, text));
+        }
+
+        [Fact]
+        public void BayesTeachesAndAnalyzeRanksWithinThresholds()
+        {
+            var filters = new CoreFiltersConfiguration();
+            filters.ClassifierExcludedWords.Add("the");
+            var bayes = new ResolverBayes(filters);
+            bayes.TeachCategory("sport", new StringReader("The team won the football match with a late goal"));
+            bayes.TeachCategory("cooking", new StringReader("Bake the cake in the oven, then serve the pasta"));
+            const string page = "Our team scored a goal in the match";
+
+            Assert.Equal(2, bayes.Items.Count);
+            Assert.False(((Category)bayes.Items[0]).storage.Phrases.ContainsKey("the"));
+            var settings = filters.ClassifierCategories;
+            settings.MinPercent = 0;
+            settings.MaxPercent = 100;
+            Assert.Equal(new[] { "sport", "cooking" }, bayes.Analyze(new StringReader(page)));
+            Assert.True(bayes.Items.Sum(c => c.Value) > 99.9);
+            settings.MinPercent = 50;
+            Assert.Equal(new[] { "sport" }, bayes.Analyze(new StringReader(page)));
+            settings.MinPercent = 0;
+            settings.MaxPercent = 50;
+            Assert.Equal(new[] { "sport" }, bayes.Analyze(new StringReader(page)));
+            settings.MaxPercent = 100;
+            settings.MaxCategories = 1;
+            Assert.Equal(new[] { "sport" }, bayes.Analyze(new StringReader(page)));
+        }
+
+        [Fact]
+        public void FilterCollectionFollowsItsSource()
+        {
+            var source = new ObservableCollection<CoreRegionConfiguration>();
+            var list = new FilterCollection<RegionResult, CoreRegionConfiguration>();
+            var early = new RegionResult { Name = "read before binding" };
+            list.Add(early);
+            list.copyToSource(source);
+            var added = new CoreRegionConfiguration { Name = "added" };
+
+            source.Add(added);
+            Assert.Equal(new[] { early.storage, added }, list.Select(m => m.storage));
+            source.Remove(early.storage);
+            Assert.Equal(new[] { added }, list.Select(m => m.storage));
+        }
+
+        [Fact]
+        public void ConfigurationRoundTripsWithRegionsBaseAndCategorySettings()
+        {
+            var config = new CoreConfiguration();
+            config.Filters.ClassifierRegions.Base = "Address:.*";
+            config.Filters.ClassifierRegions.Add(new CoreRegionConfiguration { Name = "North", Mask = "Milano" });
+            config.Filters.ClassifierCategories.MinPercent = 42;
+            config.Filters.ClassifierCategories.Add(new CategoryStorage { Name = "sport" });
+
+            var copy = JsonConvert.DeserializeObject<CoreConfiguration>(JsonConvert.SerializeObject(config));
+
+            Assert.Equal("Address:.*", copy.Filters.ClassifierRegions.Base);
+            Assert.Equal("Milano", copy.Filters.ClassifierRegions.Single().Mask);
+            Assert.Equal(42, copy.Filters.ClassifierCategories.MinPercent);
+            Assert.Equal("sport", copy.Filters.ClassifierCategories.Single().Name);
+        }
+
+        [Fact]
+        public void LicenceCheckEndsFailed()
+        {
+            object reported = null;
+            CoreAuthorize.StateChanged += (sender, state) => reported = state;
+
+            new CoreConfiguration().Activation.Activate();
+
+            Assert.Equal(CoreAuthorize.AuthState.Failed, CoreAuthorize.State);
+            Assert.Equal(CoreAuthorize.AuthState.Failed, reported);
+            Assert.False(CoreAuthorize.IsActivated);
+        }
+    }
+}
