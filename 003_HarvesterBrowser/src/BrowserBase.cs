@@ -165,7 +165,8 @@ namespace HarvesterBrowser
             }
             catch (WebException e)
             {
-                if (e.Status == WebExceptionStatus.Timeout)
+                // RequestCanceled comes from the timeout timer's Abort.
+                if (e.Status == WebExceptionStatus.Timeout || e.Status == WebExceptionStatus.RequestCanceled)
                     TimeOut();
                 else
                     NavigateError(e.Message);

@@ -1,0 +1,31 @@
+using System;
+using System.Threading;
+
+namespace HarvesterBrowser
+{
+    /// <summary>
+    /// A pool of browsers whatever their kind, as PoolBrowsers offers it.
+    /// </summary>
+    public interface IPoolBrowsers : IDisposable
+    {
+        EventHandler<Object> ConnectionStateChanged { get; set; }
+
+        EventHandler ExecutionStateChanged { get; set; }
+
+        String CachePath { get; set; }
+
+        void Start();
+
+        Boolean IsStarted { get; }
+
+        void StopDownloads();
+
+        Int32 Taken { get; }
+
+        Browser Get();
+
+        void Put(Browser browser);
+
+        void Synchronize(SendOrPostCallback method, Object data);
+    }
+}
