@@ -96,6 +96,27 @@ namespace Harvester.Tests
         }
 
         [Fact]
+        public void RegionsTagAndDeniedCategoriesDropPages()
+        {
+            _core.Project.UrlTxtBase = _start;
+            _core.Config.Filters.ClassifierRegions.Add(new CoreRegionConfiguration { Name = "Italy", Mask = @"\+39" });
+            _core.Config.Filters.ClassifierRegions.Add(new CoreRegionConfiguration { Name = "Spain", Mask = @"\+34" });
+            _core.Project.General.RegionsAllow.Add("Italy");
+            _core.Project.General.RegionsEnabled = _core.Project.General.CategoriesEnabled = true;
+            ResolverBayes bayes = new ResolverBayes(_core.Config.Filters);
+            bayes.TeachCategory("Contacts", new StringReader("write to info example com a b call 39 02 1234567 or sales c"));
+            bayes.TeachCategory("Empty", new StringReader("nothing here nothing"));
+            _core.Project.General.CategoriesDeny.Add("Empty");
+            _core.Config.Filters.ClassifierCategories.MinPercent = 60;
+            Run(_core.Start);
+
+            Assert.Equal(new[] { "/start", "/a" }, _core.Database.UrlList.Select(u => u.GetUri().AbsolutePath));
+            Assert.Equal(new[] { "Italy" }, _core.Database.UrlList[1].Results().Regions);
+            Assert.Equal(new[] { "Contacts" }, _core.Database.UrlList[1].Results().Categories);
+            Assert.Equal(1, _core.Project.General.RegionsAllow.Single().Count);
+        }
+
+        [Fact]
         public void LinkMaxCountBoundsTheLinkedPages()
         {
             _core.Project.UrlTxtBase = _start;
