@@ -17,10 +17,6 @@ namespace HarvesterCore
 
     public class CoreObservableCollection<T> : ObservableCollection<T>, ICoreObservableCollection<T>
     {
-        public CoreObservableCollection()
-        {
-        }
-
         public CoreObservableCollection(IEnumerable<T> items) : base(items)
         {
         }
