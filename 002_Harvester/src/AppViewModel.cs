@@ -1,15 +1,11 @@
 using BayesClassifier;
 using Caliburn.Micro;
-using Fluent;
-using Gma.CodeCloud.Controls;
 using Harvester.core;
 using Harvester.CoreLocalization;
 using Harvester.Logger;
 using Harvester.Windows;
 using HarvesterBrowser;
 using HarvesterCore;
-using MahApps.Metro;
-using MahApps.Metro.Controls;
 using Metro.Dialogs;
 using Newtonsoft.Json;
 using NLog;
@@ -480,11 +476,11 @@ namespace Harvester
 			process.Start();
 		}
 
-		public override void CanClose(Action<bool> callback)
+		public override System.Threading.Tasks.Task<bool> CanCloseAsync(System.Threading.CancellationToken cancellationToken)
 		{
 			if (!Utils.AskAreYouSure("Really exit?"))
 			{
-				return;
+				return System.Threading.Tasks.Task.FromResult(false);
 			}
 			// The window size is captured before Save so it is persisted.
 			this.WindowWidth = this._Window.Width;
@@ -493,7 +489,7 @@ namespace Harvester
 			Process.GetCurrentProcess().Kill();
 			this.Core.Dispose();
 			CoreInstance.ShutDown();
-			callback(true);
+			return System.Threading.Tasks.Task.FromResult(true);
 		}
 
 		/// <summary>

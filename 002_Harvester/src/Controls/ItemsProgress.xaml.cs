@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using BayesClassifier;
-using CoreLocalization;
 using HarvesterCore;
 using System.Collections.Specialized;
 using System.Linq;
@@ -307,7 +306,7 @@ namespace Harvester.Controls
         {
             // Focusing the read-only text inside a row does not select that row by itself, so the
             // selection is set here.
-            ListItems.SelectedItem = ((Control)sender).DataContext;
+            ListItems.SelectedItem = ((FrameworkElement)sender).DataContext;
         }
 
         private void ItemsChanged()

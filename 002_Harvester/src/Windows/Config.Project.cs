@@ -7,7 +7,6 @@ using BayesClassifier;
 using Caliburn.Micro;
 using Gma.CodeCloud.Base.TextAnalyses.Processing;
 using HarvesterCore;
-using HarvesterCore.CoreConfiguration;
 
 namespace Harvester.Windows
 {

@@ -7,7 +7,6 @@ using BayesClassifier;
 using Gma.CodeCloud.Base;
 using Harvester.Controls;
 using HarvesterCore;
-using HarvesterCore.CoreConfiguration;
 using HarvesterCore.database;
 
 namespace Harvester.Windows

@@ -8,7 +8,7 @@ using System.Windows;
 using BayesClassifier;
 using Caliburn.Micro;
 using Gma.CodeCloud.Base.TextAnalyses.Processing;
-using Harvester.Controls.ItemsController;
+using static Harvester.Controls.ItemsController;
 using Harvester.CoreLocalization;
 using HarvesterCore;
 using HarvesterCore.Classifier;

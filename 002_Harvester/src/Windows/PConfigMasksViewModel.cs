@@ -6,7 +6,6 @@ using System.Windows;
 using Caliburn.Micro;
 using HarvesterCore;
 using HarvesterCore.Classifier;
-using HarvesterCore.CoreConfiguration;
 using MatchResult = HarvesterCore.ResolverMask.MatchResult;
 
 namespace Harvester.Windows

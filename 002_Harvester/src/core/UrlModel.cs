@@ -5,7 +5,6 @@ using HarvesterCore.dataobjects;
 using System;
 using System.Linq;
 using HarvesterCore;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace Harvester.core {
     public class UrlModel : Screen {

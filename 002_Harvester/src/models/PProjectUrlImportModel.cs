@@ -47,7 +47,7 @@ namespace Harvester.models {
            String sourcePath = Utils.ShowOpenFileDialog(Harvester.CoreLocalization.LocalizationCore.GetLocString("ImportBase"), null, null);
             if (sourcePath != null)
             {
-                FileStream sourceStream = File.Open(sourcePath, FileMode.Open);
+                UrlTxtBase = String.Concat(UrlTxtBase, Environment.NewLine, File.ReadAllText(sourcePath)).Trim();
             }
         }
     }
