@@ -6,7 +6,6 @@ using Harvester.CoreLocalization;
 using Harvester.Logger;
 using HarvesterBrowser;
 using HarvesterCore.activation;
-using HarvesterCore.Classifier;
 using HarvesterCore.database;
 using HarvesterCore.dataobjects;
 using NLog;
@@ -117,11 +116,15 @@ namespace HarvesterCore
         }
 
         /// <summary>
-        /// Crawls the start list from its top. The results of an earlier crawl are cleared.
+        /// Crawls the start list from its top. The results of an earlier crawl and the counts of
+        /// the allowed masks and regions are cleared here: the program clears only its own view of
+        /// the results, which follows Database.UrlList one way.
         /// </summary>
         public void Start()
         {
             Database.UrlList.Clear();
+            foreach (CoreProjectCollStat stat in Project.General.MasksAllow.Concat(Project.General.RegionsAllow))
+                stat.Count = 0;
             Begin(0);
         }
 
@@ -186,21 +189,27 @@ namespace HarvesterCore
             while (true)
             {
                 CoreUrlBase url;
-                Browser browser;
                 lock (_lock)
                 {
                     if (!IsStarted || _downloading.Count >= Config.System.ThreadsCount)
                         return;
                     url = NextUrl();
+                    if (url == null && _downloading.Count > 0)
+                        return;
                     if (url == null)
                     {
-                        if (_downloading.Count > 0)
-                            return;
                         IsStarted = false;
                         Project.Progress = 100;
                         break;
                     }
-                    browser = _pool.Get();
+                }
+                // Taken outside the lock: a new browser raises Created at once. After a Stop in
+                // between, the pool's Terminate puts the browser back.
+                Browser browser = _pool.Get();
+                lock (_lock)
+                {
+                    if (!IsStarted)
+                        return;
                     browser.UserData = url;
                     _downloading.Add(browser);
                 }

@@ -34,7 +34,7 @@ namespace HarvesterCore.dataobjects
         /// </summary>
         public CoreUrlBase FirstParent { get; set; }
 
-        [JsonProperty]
+        [JsonProperty("Results")]
         private CoreUrlResults _results = new CoreUrlResults();
 
         public CoreUrlBase()
@@ -56,7 +56,8 @@ namespace HarvesterCore.dataobjects
 
         /// <summary>
         /// The domain of the host: the last two labels of a name ("www.shop.example.com" gives
-        /// "example.com", zone "com"), or the whole address of an IP host, whose zone is empty.
+        /// "example.com", zone "com"), or the whole host of an IP address or a one-label name, whose
+        /// zone is empty.
         /// </summary>
         [JsonIgnore]
         public CoreUrlDomain Domain
