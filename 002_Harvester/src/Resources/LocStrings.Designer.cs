@@ -21,6 +21,8 @@ namespace Harvester.Resources
                 if (resourceMan == null)
                 {
                     resourceMan = new ResourceManager("Harvester.Resources.LocStrings", typeof(LocStrings).Assembly);
+                    // Keys differing only in case ("Loaded" state, "loaded" message) share one string.
+                    resourceMan.IgnoreCase = true;
                 }
                 return resourceMan;
             }
