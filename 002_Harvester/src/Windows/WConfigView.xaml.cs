@@ -43,25 +43,17 @@ namespace Harvester.Windows
             Model.Masks.MaskDelete();
         }
 
-        /// <summary>
-        /// RegionsResult is a copy of the regions, so the list is read again after a change.
-        /// </summary>
-        private void RegionAdd_Click(object sender, EventArgs e)
+        private void RegionAdd_Click(object sender, RoutedEventArgs e)
         {
             Model.Regions.RegionAdd();
-            RegionsResult.GetBindingExpression(ItemsProgress.ItemsProperty).UpdateTarget();
         }
 
-        /// <summary>
-        /// ItemsController deletes until nothing is selected, so each handler drops its item from
-        /// the selection.
-        /// </summary>
-        private void RegionDelete_Click(object sender, EventArgs e)
+        private void RegionDelete_Click(object sender, RoutedEventArgs e)
         {
-            ItemsController.EventDeleteItem item = (ItemsController.EventDeleteItem)e;
-            Model.Regions.RegionDelete(item);
-            RegionsResult.SelectedItems.Remove(item.Item);
-            RegionsResult.GetBindingExpression(ItemsProgress.ItemsProperty).UpdateTarget();
+            if (Utils.AskAreYouSure("Delete"))
+            {
+                Model.Regions.RegionDelete(new ItemsController.EventDeleteItem(Model.Regions.SelectedRegion));
+            }
         }
 
         private void CategoryAdd_Click(object sender, EventArgs e)
@@ -69,6 +61,10 @@ namespace Harvester.Windows
             Model.Categories.CategoryAdd();
         }
 
+        /// <summary>
+        /// ItemsController deletes until nothing is selected, so the handler drops its item from
+        /// the selection.
+        /// </summary>
         private void CategoryDelete_Click(object sender, EventArgs e)
         {
             ItemsController.EventDeleteItem item = (ItemsController.EventDeleteItem)e;
