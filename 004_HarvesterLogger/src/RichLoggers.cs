@@ -39,7 +39,7 @@ namespace Harvester.Logger
             {
                 if (_target == null)
                 {
-                    _target = new LinesTarget { Name = "RichLoggers", Layout = "${longdate} ${level:uppercase=true} ${message} ${exception}" };
+                    _target = new LinesTarget { Name = "RichLoggers", Layout = "${longdate} ${level:uppercase=true} ${message}${onexception:inner= ${exception}}" };
 
                     var config = LogManager.Configuration ?? new LoggingConfiguration();
                     config.AddRule(LogLevel.Trace, LogLevel.Fatal, _target, "*");
