@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using Harvester.Controls;
 
 namespace Harvester.Windows
@@ -95,6 +96,18 @@ namespace Harvester.Windows
         private void CommonExclude_Click(object sender, RoutedEventArgs e)
         {
             Model.Categories.CommonExclude();
+        }
+
+        /// <summary>
+        /// A switch of the categories' own tabs lets the model rebuild the loaded text's words;
+        /// the lists inside raise the same event, which is left alone.
+        /// </summary>
+        private void CategoryTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource == sender && DataContext != null)
+            {
+                Model.Categories.SelectedTab = CategoryTabs.SelectedIndex;
+            }
         }
 
         private void DataLoad_Click(object sender, RoutedEventArgs e)
