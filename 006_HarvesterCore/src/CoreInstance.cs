@@ -18,6 +18,7 @@ namespace HarvesterCore
     /// a PoolBrowsersIE, at most Config.System.ThreadsCount pages at once, and its links are
     /// followed within the project's depth, count and filter. Every downloaded page goes through
     /// the allowed masks, regions and categories, and a kept page goes into Database.UrlList.
+    /// PagesCount counts the downloaded pages, kept or not; LinksCount the links taken to follow.
     /// The pool and every browser event live on the pool's thread; the crawl's own state is guarded
     /// by a lock that is never held while an event is raised.
     /// </summary>

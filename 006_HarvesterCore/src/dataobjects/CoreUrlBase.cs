@@ -15,7 +15,7 @@ namespace HarvesterCore.dataobjects
         private CoreUrlDomain _domain;
 
         /// <summary>
-        /// Links still queued or downloading below a start address, itself included. The crawl
+        /// Pages of a start address still queued or downloading, itself included. The crawl
         /// counts a start line as done when this drops to zero.
         /// </summary>
         internal Int32 Pending;
