@@ -16,6 +16,8 @@ namespace Harvester
         {
             // Must come first: the settings being read set Lang, and the models call GetLocString.
             new LocalizationCoreExt();
+            // The core's threads raise notices that WPF takes on its own thread only.
+            PlatformProvider.Current = new XamlPlatformProvider();
             WindowManager windowManager = new WindowManager();
             AppViewModel model = CoreWorkspace.LocateFile(AppViewModel.getCfgName()) != null
                 ? AppViewModel.Load(windowManager)

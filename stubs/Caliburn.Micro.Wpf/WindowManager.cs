@@ -111,3 +111,37 @@ namespace Caliburn.Micro
         }
     }
 }
+
+namespace Caliburn.Micro
+{
+    /// <summary>
+    /// Runs Execute's UI work, property notices and BindableCollection changes on the application's
+    /// dispatcher, so the core's threads can raise them.
+    /// </summary>
+    public class XamlPlatformProvider : DefaultPlatformProvider
+    {
+        private readonly System.Windows.Threading.Dispatcher _dispatcher = Application.Current.Dispatcher;
+
+        public override void OnUIThread(Action action)
+        {
+            if (_dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                _dispatcher.Invoke(action);
+            }
+        }
+
+        public override void BeginOnUIThread(Action action)
+        {
+            _dispatcher.BeginInvoke(action);
+        }
+
+        public override Task OnUIThreadAsync(Func<Task> action)
+        {
+            return _dispatcher.InvokeAsync(action).Task.Unwrap();
+        }
+    }
+}
