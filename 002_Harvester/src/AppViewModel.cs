@@ -557,9 +557,10 @@ namespace Harvester
 			AppViewModel appViewModel = (AppViewModel)JsonConvert.DeserializeObject(System.IO.File.ReadAllText(CoreWorkspace.GetFile(name)), typeof(AppViewModel), jsonSerializerSetting);
 			appViewModel._windowManager = _windowManager;
 			// These self-assignments rerun the setters so the core holds the deserialized config
-			// and project.
+			// and project, and writes to the common log.
 			appViewModel.ConfigCommon = appViewModel.ConfigCommon;
 			appViewModel.ConfigProject = appViewModel.ConfigProject;
+			appViewModel.LogCommonName = appViewModel.LogCommonName;
 			appViewModel.restoreChildLinks();
 			return appViewModel;
 		}
@@ -623,6 +624,9 @@ namespace Harvester
 			this._log = RichLoggers.GetLogger(str);
 			// Core must exist before LogCommonName, whose setter writes into it.
 			this.Core = new HarvesterCore.CoreInstance();
+			// The core works on the models' own config and project, as after Load.
+			this.ConfigCommon = this._configCommon;
+			this.ConfigProject = this._configProject;
 			this.LogCommonName = str;
 			this.ConnectionPoints = new SpeedPoints();
 			this.LinksPoints = new SpeedPoints();
@@ -827,10 +831,12 @@ namespace Harvester
 			}
 
 			/// <summary>
-			/// Every flag here derives from the others, so all of them are re-raised together.
+			/// Every flag here derives from the others, so all of them are re-raised together, with
+			/// the title that marks unsaved work.
 			/// </summary>
 			public void NotifyButtons()
 			{
+				this.ParentModel.NotifyOfPropertyChange<string>(() => this.ParentModel.DisplayName);
 				base.NotifyOfPropertyChange<bool>(() => this.IsConfigEnabled);
 				base.NotifyOfPropertyChange<bool>(() => this.IsProjectStartEnabled);
 				base.NotifyOfPropertyChange<bool>(() => this.IsProjectStopEnabled);
@@ -915,6 +921,11 @@ namespace Harvester
 			public void WriteProject()
 			{
 				System.IO.File.WriteAllText(this.ParentModel.ProjectName, JsonConvert.SerializeObject(this.ParentModel.ConfigProject, Formatting.Indented), System.Text.Encoding.Default);
+				// A new project's database goes beside its first file, as with Save As.
+				if (this.IsNew)
+				{
+					HarvesterCore.CoreProject.Database.SaveAs(String.Concat(this.ParentModel.ProjectName, ".db"));
+				}
 				this.IsUnsaved = false;
 				this.IsNew = false;
 			}

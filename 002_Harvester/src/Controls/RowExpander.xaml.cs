@@ -1,5 +1,8 @@
+using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Harvester.Controls
 {
@@ -155,5 +158,21 @@ namespace Harvester.Controls
         }
     }
 
+    /// <summary>
+    /// The content row's height: ExpandedHeight, with Auto (unset) as the space there is; a height
+    /// the splitter sets goes back as it is.
+    /// </summary>
+    public class FillAutoConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            GridLength height = (GridLength)value;
+            return height.IsAuto ? new GridLength(1, GridUnitType.Star) : height;
+        }
 
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value;
+        }
+    }
 }
