@@ -285,11 +285,13 @@ namespace Harvester
 			{
 				return this._configProject;
 			}
-			// The setter pushes the project into Core, so Core must already be set.
+			// The setter pushes the project into Core, so Core must already be set, and shows its
+			// progress.
 			set
 			{
 				this._configProject = value;
 				this.Core.Project = this._configProject.coreProject;
+				base.NotifyOfPropertyChange<double>(() => this.Progress);
 			}
 		}
 
