@@ -10,13 +10,9 @@ namespace HarvesterBrowser
     {
         EventHandler<Object> ConnectionStateChanged { get; set; }
 
-        EventHandler ExecutionStateChanged { get; set; }
-
         String CachePath { get; set; }
 
         void Start();
-
-        Boolean IsStarted { get; }
 
         void StopDownloads();
 

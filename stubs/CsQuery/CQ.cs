@@ -15,7 +15,6 @@ namespace CsQuery
     [Flags]
     public enum DomRenderingOptions
     {
-        None = 0,
         RemoveComments = 1
     }
 

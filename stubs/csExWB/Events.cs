@@ -42,12 +42,6 @@ namespace csExWB
 
     public class NavigateErrorEventArgs : EventArgs
     {
-        public String url;
-
-        public NavigateErrorEventArgs(String url)
-        {
-            this.url = url;
-        }
     }
 
     public class SecurityProblemEventArgs : EventArgs

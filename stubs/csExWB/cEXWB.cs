@@ -187,7 +187,7 @@ namespace csExWB
                 {
                     ReadyState = tagREADYSTATE.READYSTATE_COMPLETE;
                     if (NavigateError != null)
-                        NavigateError(this, new NavigateErrorEventArgs(url));
+                        NavigateError(this, new NavigateErrorEventArgs());
                 });
             }
         }

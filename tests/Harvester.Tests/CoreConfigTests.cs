@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using BayesClassifier;
+using Harvester.Windows;
 using HarvesterCore;
 using HarvesterCore.activation;
 using Newtonsoft.Json;
@@ -103,6 +104,28 @@ namespace Harvester.Tests
             Assert.Equal("Milano", copy.Filters.ClassifierRegions.Single().Mask);
             Assert.Equal(42, copy.Filters.ClassifierCategories.MinPercent);
             Assert.Equal("sport", copy.Filters.ClassifierCategories.Single().Name);
+        }
+
+        [Fact]
+        public void ProjectSelectionKeepsAllowedMasksInOrderAndCategoriesTwoWays()
+        {
+            // As the project window's lists make them: General first, then the name.
+            var general = new CoreProjectGeneral();
+            var email = new MaskSelectionModel { General = general, Name = "Email" };
+            var phone = new MaskSelectionModel { General = general, Name = "Phone" };
+            email.Allow = true;
+            phone.Allow = true;
+
+            email.MoveDown();
+            Assert.Equal(new[] { "Phone", "Email" }, general.MasksAllow.Select(m => m.Name));
+            Assert.False(phone.IsNotFirst);
+            phone.Deny = true;
+            Assert.Equal(new[] { "Email" }, general.MasksAllow.Select(m => m.Name));
+            Assert.Equal(-1, phone.Index);
+
+            var sport = new CategorySelectionModel { General = general, Name = "sport" };
+            sport.Allow = sport.Deny = true;
+            Assert.True(general.CategoriesAllow.Contains("sport") && general.CategoriesDeny.Contains("sport"));
         }
 
         [Fact]

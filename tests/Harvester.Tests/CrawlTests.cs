@@ -150,6 +150,20 @@ namespace Harvester.Tests
         }
 
         [Fact]
+        public void FrozenStatsCountNothingAndResetKeepsTheCounters()
+        {
+            BayesClassifier.IItemValue pages = _core.CoreStat.GetStatValue("PagesCount");
+            StatList.Add(typeof(CoreStat), "PagesCount", 2);
+            StatList.Frozen = true;
+            StatList.Add(typeof(CoreStat), "PagesCount", 1);
+            Assert.Equal(2, pages.Value);
+            // The program's Start: the counters it holds start again from zero.
+            StatList.ResetStats();
+            StatList.Add(typeof(CoreStat), "PagesCount", 1);
+            Assert.Equal(1, pages.Value);
+        }
+
+        [Fact]
         public void DatabaseFileGivesBackTheResults()
         {
             String path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json.db");

@@ -20,7 +20,7 @@ namespace Harvester.models {
         [DataMember]
         public int LinkMaxDepth {
             get { return project.LinkMaxDepth; }
-            set { project.LinkMaxDepth = value; }
+            set { project.LinkMaxDepth = value; NotifyOfPropertyChange(() => LinkCollect); }
         }
         [DataMember]
         public LinkFilterType LinkFilter { get { return project.LinkFilter; } set{ project.LinkFilter = value;} }
@@ -39,6 +39,7 @@ namespace Harvester.models {
                         LinkMaxDepth = 1;
                     else
                         LinkMaxDepth = 0;
+                    NotifyOfPropertyChange(() => LinkMaxDepth);
                 }
             }
         }
