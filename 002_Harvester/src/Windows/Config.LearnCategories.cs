@@ -108,10 +108,11 @@ namespace Harvester.Windows
             browserPool.Start();
             worker = new BackgroundWorker();
             worker.DoWork += DoPreprocessWork;
-            worker.RunWorkerAsync();
             worker.WorkerReportsProgress = true;
             worker.ProgressChanged += worker_ProgressChanged;
             IsActive = true;
+            // Started last: the work reports progress and stops as soon as it finds IsActive false.
+            worker.RunWorkerAsync();
         }
 
         public void StartPostProcessing()

@@ -31,6 +31,7 @@ namespace Harvester.Windows
                 // The list is rebound before the test runs, so the test uses the new base.
                 bindRegionsList();
                 _resolverRegion.Process(RegionTest);
+                NotifyOfPropertyChange(() => RegionsResult);
             }
         }
 
@@ -109,6 +110,7 @@ namespace Harvester.Windows
                 ((RegionResult)_selectedRegion).Mask = value;
                 _regionMask = value;
                 _resolverRegion.Process(RegionTest);
+                NotifyOfPropertyChange(() => RegionsResult);
             }
         }
 

@@ -212,6 +212,8 @@ namespace Harvester.Windows
         {
             storage = new CoreMaskConfiguration();
             Results = new ObservableCollection<MatchResult>();
+            // Type 0, the default, takes a substitution.
+            IsSubstitutionEnabled = true;
             // Non-null start values, since refreshResults passes them on.
             _example = "";
             _expression = "";
