@@ -241,14 +241,15 @@ namespace HarvesterCore
         }
 
         /// <summary>
-        /// Rebuilds Items in the list's order, keeping the category of each storage still there.
+        /// Follows the list: the categories of storages gone leave Items and new ones are added at
+        /// the end, in the list's order. The others stay, so a view keeps them selected.
         /// </summary>
         private void Follow()
         {
             List<ResolverCategory> items = _filters.ClassifierCategories.Select(s =>
                 Items.Cast<ResolverCategory>().FirstOrDefault(c => c.storage == s) ?? new ResolverCategory(s)).ToList();
-            Items.Clear();
-            Items.AddRange(items);
+            Items.RemoveRange(Items.Except(items).ToList());
+            Items.AddRange(items.Except(Items).ToList());
         }
     }
 }
