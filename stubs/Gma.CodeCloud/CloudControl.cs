@@ -38,6 +38,8 @@ namespace Gma.CodeCloud.Controls
 
         private List<IWord> _words = new List<IWord>();
 
+        private int _position = -1;
+
         public CloudControl()
         {
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
@@ -67,14 +69,22 @@ namespace Gma.CodeCloud.Controls
         public void SetWeightedWords(IEnumerable words, int position)
         {
             _words = (words == null ? Enumerable.Empty<IWord>() : words.OfType<IWord>()).OrderByDescending(w => w.Value).ToList();
+            _position = -1;
             SetWordsPosition(position, false);
         }
 
         /// <summary>
-        /// Shows the words from position on. The stand-in draws at once, animated or not.
+        /// Shows the words from position on. The stand-in draws at once, animated or not, and
+        /// leaves the words shown as they are when the position is the one shown (CloudTag's
+        /// timer repeats it every half second).
         /// </summary>
         public void SetWordsPosition(int position, bool animate)
         {
+            if (position == _position)
+            {
+                return;
+            }
+            _position = position;
             _panel.Children.Clear();
             ItemUnderMouse = null;
             List<IWord> shown = _words.Skip(Math.Max(0, position)).Take(ShownWords).ToList();
