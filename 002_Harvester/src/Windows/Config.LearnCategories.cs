@@ -334,15 +334,21 @@ namespace Harvester.Windows
 
         private void ConnectionStateChanged(object sender, object state)
         {
+            var client = (Browser)sender;
+            BrowserState[] completes = {BrowserState.Downloaded, BrowserState.Timeout, BrowserState.Error};
             if (!IsActive)
             {
+                // A stopped or ended run's pages are dropped, but its browsers go back to the pool,
+                // so that Taken counts only the next run's.
+                if (completes.Contains((BrowserState)state))
+                {
+                    browserPool.Put(client);
+                }
                 return;
             }
             Angle += 1;
-            var client = (Browser)sender;
             var task = (DownloadTask)client.UserData;
 
-            BrowserState[] completes = {BrowserState.Downloaded, BrowserState.Timeout, BrowserState.Error};
             // Timeout and Error also return the client to the pool. Only a download with non-empty
             // text is queued for teaching.
             if (completes.Contains((BrowserState)state))
