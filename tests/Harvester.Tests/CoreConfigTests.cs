@@ -71,6 +71,13 @@ namespace Harvester.Tests
             settings.MaxPercent = 100;
             settings.MaxCategories = 1;
             Assert.Equal(new[] { "sport" }, bayes.Analyze(new StringReader(page)));
+            // A category deleted leaves the others' items in place, so a view keeps them selected.
+            var sport = bayes.Items[0];
+            var counts = new System.Collections.Generic.List<int>();
+            bayes.Items.CollectionChanged += (sender, e) => counts.Add(bayes.Items.Count);
+            settings.RemoveAt(1);
+            Assert.Same(sport, bayes.Items.Single());
+            Assert.DoesNotContain(0, counts);
         }
 
         [Fact]
