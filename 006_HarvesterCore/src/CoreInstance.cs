@@ -109,6 +109,9 @@ namespace HarvesterCore
             CoreStat = new CoreStat();
             _log = RichLoggers.GetLogger(GetType().Name);
             CoreAuthorize.StateChanged += AuthStateChanged;
+            // The licence is checked as the core is made, so the program shows the state from its
+            // start (AppViewModel runs its auth handler once right after making the core).
+            Config.Activation.Activate();
         }
 
         private void AuthStateChanged(Object sender, Object state)

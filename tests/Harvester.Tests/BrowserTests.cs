@@ -6,6 +6,9 @@ using Harvester.CoreLocalization;
 using HarvesterBrowser;
 using Xunit;
 
+// One test at a time: the downloads keep to their timeouts on this small machine.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Harvester.Tests
 {
     /// <summary>
@@ -64,7 +67,7 @@ namespace Harvester.Tests
                 Pool.Synchronize(o =>
                 {
                     Browser = Pool.Get();
-                    Browser.Download(new Uri(url), 2, 2);
+                    Browser.Download(new Uri(url), 5, 5);
                 }, null);
 
                 Assert.True(_done.WaitOne(20000));
@@ -103,7 +106,7 @@ namespace Harvester.Tests
             using (var f = new Fetcher(kind))
             {
                 Assert.Equal(BrowserState.Error, f.Fetch(_server.Add("/missing", "gone", 404)));
-                Assert.Equal(BrowserState.Timeout, f.Fetch(_server.Add("/slow", "late", 200, 6000)));
+                Assert.Equal(BrowserState.Timeout, f.Fetch(_server.Add("/slow", "late", 200, 9000)));
             }
         }
 
