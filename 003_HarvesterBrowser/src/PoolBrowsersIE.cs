@@ -190,6 +190,9 @@ namespace HarvesterBrowser
 
             _browsers.Dispose();
             _browsers = null;
+
+            _timer.Dispose();
+            _watchDog.Dispose();
         }
 
         /// <summary>
@@ -204,7 +207,7 @@ namespace HarvesterBrowser
 
             _browsers.Clear();
 
-            Application.Exit();
+            Application.ExitThread();
 
             _watchDog.Change(Timeout.Infinite, Timeout.Infinite);
         }
@@ -219,9 +222,6 @@ namespace HarvesterBrowser
         /// </summary>
         protected override void IntDispose()
         {
-            _timer.Dispose();
-            _watchDog.Dispose();
-
             Exit();
         }
 
