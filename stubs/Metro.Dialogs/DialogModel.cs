@@ -13,29 +13,7 @@ namespace Metro.Dialogs
     /// </summary>
     public class DialogModel
     {
-        /// <summary>
-        /// One button of the dialog.
-        /// </summary>
-        public class Choice
-        {
-            public Choice(string text, object result, bool isDefault, bool isCancel)
-            {
-                Text = text;
-                Result = result;
-                IsDefault = isDefault;
-                IsCancel = isCancel;
-            }
-
-            public string Text { get; private set; }
-
-            public object Result { get; private set; }
-
-            public bool IsDefault { get; private set; }
-
-            public bool IsCancel { get; private set; }
-        }
-
-        public DialogModel(string caption, string message, MessageBoxIconType icon, bool hasValue, IEnumerable<Choice> choices)
+        public DialogModel(string caption, string message, MessageBoxIconType icon, bool hasValue, IEnumerable<MessageBoxButton<object>> choices)
         {
             Caption = caption;
             Message = message;
@@ -52,7 +30,7 @@ namespace Metro.Dialogs
 
         public bool HasValue { get; private set; }
 
-        public List<Choice> Choices { get; private set; }
+        public List<MessageBoxButton<object>> Choices { get; private set; }
 
         /// <summary>
         /// The text typed, when HasValue.
@@ -62,7 +40,7 @@ namespace Metro.Dialogs
         /// <summary>
         /// The button pressed; null while none is.
         /// </summary>
-        public Choice Chosen { get; set; }
+        public MessageBoxButton<object> Chosen { get; set; }
     }
 
     /// <summary>
@@ -98,7 +76,7 @@ namespace Metro.Dialogs
                 Loaded += (sender, e) => box.Focus();
             }
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            foreach (DialogModel.Choice choice in model.Choices)
+            foreach (MessageBoxButton<object> choice in model.Choices)
             {
                 Button button = new Button { Content = choice.Text, IsDefault = choice.IsDefault, IsCancel = choice.IsCancel, MinWidth = 75, Margin = new Thickness(4, 0, 0, 0) };
                 button.Click += (sender, e) =>

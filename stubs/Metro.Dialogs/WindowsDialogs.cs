@@ -59,9 +59,9 @@ namespace Metro.Dialogs
         public T ShowMessageBox<T>(string caption, string message, MessageBoxIconType icon, params MessageBoxButton<T>[] buttons)
         {
             DialogModel model = new DialogModel(caption, message, icon, false,
-                buttons.Select(b => new DialogModel.Choice(b.Text, b.Result, b.IsDefault, b.IsCancel)));
+                buttons.Select(b => new MessageBoxButton<object>(b.Text, b.Result, b.IsDefault, b.IsCancel)));
             _windowManager.ShowDialog(model, null, null);
-            DialogModel.Choice chosen = model.Chosen ?? model.Choices.FirstOrDefault(c => c.IsCancel);
+            MessageBoxButton<object> chosen = model.Chosen ?? model.Choices.FirstOrDefault(c => c.IsCancel);
             return chosen == null ? default(T) : (T)chosen.Result;
         }
 
@@ -72,7 +72,7 @@ namespace Metro.Dialogs
         public bool? AskUserValue(string caption, string label, out string value, string okText, string cancelText)
         {
             DialogModel model = new DialogModel(caption, label, MessageBoxIconType.Question, true, new[] {
-                new DialogModel.Choice(okText, true, true, false), new DialogModel.Choice(cancelText, false, false, true) });
+                new MessageBoxButton<object>(okText, true, true, false), new MessageBoxButton<object>(cancelText, false, false, true) });
             _windowManager.ShowDialog(model, null, null);
             value = model.Value;
             return model.Chosen == null ? null : (bool?)model.Chosen.Result;
