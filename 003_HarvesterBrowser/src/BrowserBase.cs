@@ -105,6 +105,15 @@ namespace HarvesterBrowser
                 _httpStream = null;
                 _httpResp = null;
 
+                // A cached copy of the page is read in place of the server, as BrowserIE does.
+                String cached = CachedUrl(_lastUrl);
+                if (cached != null && File.Exists(cached))
+                {
+                    _httpSource = File.ReadAllText(cached, Encoding.UTF8);
+                    LogInfo("loaded_from_cache", cached);
+                    return true;
+                }
+
                 httpReq = (HttpWebRequest)WebRequest.Create(_asciiUrl);
 
                 httpReq.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/535.2 (KHTML, like Gecko) Chrome/15.0.874.121 Safari/535.2";
@@ -238,6 +247,9 @@ namespace HarvesterBrowser
                             // Downloaded is forced only after parsing succeeds; a parse exception
                             // reports Error.
                             ParseDocument();
+                            // Only a page from the server goes to the cache.
+                            if (CachePath != null && !File.Exists(CachedUrl(_lastUrl)))
+                                WriteToCache();
                             NotifyConnectionStateChanged(BrowserState.Downloaded, true);
                             first = true;
                         }

@@ -110,14 +110,16 @@ namespace Harvester.Tests
             }
         }
 
-        [Fact]
-        public void IEPoolReadsBackFromCache()
+        [Theory]
+        [InlineData("Agil")]
+        [InlineData("IE")]
+        public void PoolReadsBackFromCache(String kind)
         {
             String dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
             {
-                using (var f = new Fetcher("IE"))
+                using (var f = new Fetcher(kind))
                 {
                     f.Pool.CachePath = dir;
                     Assert.Equal(BrowserState.Downloaded, f.Fetch(_page));

@@ -34,7 +34,6 @@ namespace Harvester.Windows
         private BackgroundWorker worker;
         private bool _isActive;
         private bool _disposed;
-        private bool _IsDownloadDone;
 
         private double _angle;
         [DataMember]
@@ -150,8 +149,6 @@ namespace Harvester.Windows
         {
             // The fixed seed makes each run sample the same lines from the same files.
             Random rnd = new Random(123);
-            _IsDownloadDone = false;
-            browserPool.CachePath = UseCache ? CoreWorkspace.GetFile(CachePath) : null;
             FileInfo[] fileInfo;
             try
             {
@@ -181,6 +178,8 @@ namespace Harvester.Windows
                     return;
                 }
             }
+            // Set after the trial write, which reports a missing cache path.
+            browserPool.CachePath = UseCache ? CoreWorkspace.GetFile(CachePath) : null;
             int fileCount = fileInfo.Count();
             for (int index = 0; index < fileCount && IsActive; index++)
             {
@@ -195,8 +194,10 @@ namespace Harvester.Windows
                     {
                         config.Filters.ClassifierCategories.MaxBachDocuments = lines.Count();
                     }
-                    int portion = lines.Count() / config.Filters.ClassifierCategories.MaxBachDocuments;
-                    for (int i = 0; i < config.Filters.ClassifierCategories.MaxBachDocuments; i++)
+                    // A list shorter than the limit takes each of its lines once.
+                    int count = Math.Min(lines.Count(), config.Filters.ClassifierCategories.MaxBachDocuments);
+                    int portion = lines.Count() / count;
+                    for (int i = 0; i < count; i++)
                     {
                         string doc = lines[i * portion + rnd.Next(portion)];
                         var uri = DaoUrl.ValidateUrlUri(doc);
@@ -221,11 +222,21 @@ namespace Harvester.Windows
                     Log.Error(LocalizationCore.GetLocString("read") + ':' + fileItem.FullName);
                 }
             }
-            // The flag is set only after a run that was not stopped, with AutoPostProcess on. The
-            // last finishing download then starts post-processing. Otherwise the run ends here.
+            // Every address is handed out: the downloads still running are waited for and taught.
+            while (IsActive && browserPool.Taken > 0)
+            {
+                if (!TeachCategory())
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            TeachCategory();
+            // A run that was not stopped goes on to post-processing when AutoPostProcess is on.
+            // StartPostProcessing runs on the UI thread, so its BackgroundWorker raises
+            // ProgressChanged there.
             if (_isActive && AutoPostProcess)
             {
-                _IsDownloadDone = true;
+                Execute.OnUIThread(StartPostProcessing);
             }
             else
             {
@@ -365,14 +376,6 @@ namespace Harvester.Windows
                     }
                 }
                 browserPool.Put(client);
-                // Taken drops to 0 only after the last client is returned. Leftover pages are
-                // taught before the pruning pass reads the categories. StartPostProcessing runs on
-                // the UI thread, so the new BackgroundWorker raises ProgressChanged there.
-                if (browserPool.Taken == 0 && _IsDownloadDone )
-                {
-                    TeachCategory();
-                    Execute.OnUIThread(StartPostProcessing);
-                }
             }
         }
 
