@@ -59,7 +59,9 @@ namespace BayesClassifier
         /// Teaches one document: each word's occurrences go to Count, and Docs and TotalDocs grow
         /// by one. Batch learning may teach from two threads, hence the lock.
         /// </summary>
-        public void TeachCategory(TextReader reader)
+        /// <param name="reader">the document</param>
+        /// <param name="excluded">words left out as well as the category's own excluded words</param>
+        public void TeachCategory(TextReader reader, ISet<String> excluded = null)
         {
             var counts = new Dictionary<String, Int32>();
             foreach (String word in Words(reader))
@@ -72,7 +74,7 @@ namespace BayesClassifier
             {
                 foreach (var pair in counts)
                 {
-                    if (storage.Excluded.Dict.Contains(pair.Key))
+                    if (storage.Excluded.Dict.Contains(pair.Key) || (excluded != null && excluded.Contains(pair.Key)))
                     {
                         continue;
                     }
@@ -88,9 +90,9 @@ namespace BayesClassifier
         /// <summary>
         /// Multinomial naive Bayes with add-one smoothing. Sets each category's Value to its
         /// posterior probability in percent; a category without documents gets 0. A word that any
-        /// of the categories excludes is left out of the score.
+        /// of the categories excludes, or that is in excluded, is left out of the score.
         /// </summary>
-        public static void Classify(IEnumerable<Category> categories, TextReader text)
+        public static void Classify(IEnumerable<Category> categories, TextReader text, ISet<String> excluded = null)
         {
             List<Category> all = categories.ToList();
             all.ForEach(c => c.Value = 0);
@@ -104,7 +106,7 @@ namespace BayesClassifier
             Double[] scores = taught.Select(c => Math.Log(c.TotalDocs / docs)).ToArray();
             foreach (String word in Words(text))
             {
-                if (all.Any(c => c.storage.Excluded.Dict.Contains(word)))
+                if ((excluded != null && excluded.Contains(word)) || all.Any(c => c.storage.Excluded.Dict.Contains(word)))
                 {
                     continue;
                 }

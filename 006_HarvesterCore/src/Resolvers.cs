@@ -203,29 +203,26 @@ namespace HarvesterCore
 
         /// <summary>
         /// Teaches the text to the category of that name, added if missing. The common excluded
-        /// words are then taken out of it again.
+        /// words are left out.
         /// </summary>
         public void TeachCategory(String name, TextReader reader)
         {
             _filters.ClassifierCategories.TryAdd(name, new CategoryStorage());
             ResolverCategory category = Items.Cast<ResolverCategory>().First(c => name.Equals(c.Name));
-            category.TeachCategory(reader);
-            foreach (String word in _filters.ClassifierExcludedWords)
-            {
-                category.storage.Phrases.Remove(word);
-            }
+            category.TeachCategory(reader, _filters.ClassifierExcludedWords);
         }
 
         /// <summary>
         /// Scores every category for the text (Value, percent) and returns the names of those the
         /// text gets, best first: each has at least MinPercent, there are at most MaxCategories,
-        /// and none is added once the scores taken add up to MaxPercent.
+        /// and none is added once the scores taken add up to MaxPercent. The common excluded words
+        /// are left out of the scores.
         /// </summary>
         public List<String> Analyze(TextReader reader)
         {
             Categories settings = _filters.ClassifierCategories;
             List<Category> categories = Items.Cast<Category>().ToList();
-            Category.Classify(categories, reader);
+            Category.Classify(categories, reader, _filters.ClassifierExcludedWords);
             List<String> names = new List<String>();
             Double sum = 0;
             foreach (Category category in categories.OrderByDescending(c => c.Value))

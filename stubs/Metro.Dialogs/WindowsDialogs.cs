@@ -74,7 +74,8 @@ namespace Metro.Dialogs
             DialogModel model = new DialogModel(caption, label, MessageBoxIconType.Question, true, new[] {
                 new MessageBoxButton<object>(okText, true, true, false), new MessageBoxButton<object>(cancelText, false, false, true) });
             _windowManager.ShowDialog(model, null, null);
-            value = model.Value;
+            // The box's text, which is empty until something is typed.
+            value = model.Value ?? "";
             return model.Chosen == null ? null : (bool?)model.Chosen.Result;
         }
     }

@@ -58,11 +58,16 @@ namespace Harvester.Tests
 
             Assert.Equal(2, bayes.Items.Count);
             Assert.False(((Category)bayes.Items[0]).storage.Phrases.ContainsKey("the"));
+            // The common excluded words count for nothing, taught or analysed.
+            Assert.Equal(8, ((Category)bayes.Items[0]).TotalWords);
             var settings = filters.ClassifierCategories;
             settings.MinPercent = 0;
             settings.MaxPercent = 100;
             Assert.Equal(new[] { "sport", "cooking" }, bayes.Analyze(new StringReader(page)));
             Assert.True(bayes.Items.Sum(c => c.Value) > 99.9);
+            double score = bayes.Items[0].Value;
+            bayes.Analyze(new StringReader(page + " the the the"));
+            Assert.Equal(score, bayes.Items[0].Value, 6);
             settings.MinPercent = 50;
             Assert.Equal(new[] { "sport" }, bayes.Analyze(new StringReader(page)));
             settings.MinPercent = 0;

@@ -295,11 +295,8 @@ namespace Harvester.Controls
                 SelectedItems.Add((IItemValue)added);
 
             // The first entry is the earliest selection still held. When nothing is selected,
-            // SelectedItem keeps its previous value.
-            if (SelectedItems.Count != 0)
-            {
-                SelectedItem = SelectedItems[0];
-            }
+            // SelectedItem is null.
+            SelectedItem = SelectedItems.Count != 0 ? SelectedItems[0] : null;
         }
 
         private void ItemGotFocus(object sender, RoutedEventArgs e)

@@ -94,6 +94,7 @@ namespace Harvester.Windows
                 // be a RegionResult.
                 _regionMask = _selectedRegion == null ? "" : ((RegionResult)_selectedRegion).Mask;
                 _resolverRegion.Process(RegionTest);
+                NotifyOfPropertyChange(() => RegionsResult);
                 NotifyOfPropertyChange(() => RegionMask);
                 NotifyOfPropertyChange(() => IsRegionSelected);
                 NotifyOfPropertyChange(() => SelectedRegion);
@@ -138,6 +139,19 @@ namespace Harvester.Windows
         public void RegionDelete(ItemsController.EventDeleteItem item)
         {
             config.Filters.ClassifierRegions.Remove(((RegionResult)item.Item).storage);
+            _resolverRegion.Process(RegionTest);
+            NotifyOfPropertyChange(() => RegionsResult);
+        }
+
+        /// <summary>
+        /// The test text is run once the list is bound to the regions of config.
+        /// </summary>
+        public override void setParent(IParentedModel parentModel)
+        {
+            base.setParent(parentModel);
+            bindRegionsList();
+            _resolverRegion.Process(RegionTest);
+            NotifyOfPropertyChange(() => RegionsResult);
         }
 
         private void bindRegionsList()

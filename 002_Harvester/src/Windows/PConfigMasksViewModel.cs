@@ -126,7 +126,7 @@ namespace Harvester.Windows
         public bool ModeHTML
         {
             get { return storage.ModeHTML; }
-            set { storage.ModeHTML = value; }
+            set { storage.ModeHTML = value; refreshResults(); }
         }
 
         private string _expression;
