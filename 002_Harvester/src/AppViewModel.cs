@@ -570,6 +570,12 @@ namespace Harvester
 		public void LangClick(string lang)
 		{
 			this.Lang = lang;
+			// The texts built with GetLocString are read again in the new language.
+			this.Refresh();
+			foreach (ConnectionModel connection in this.Connections)
+			{
+				connection.Refresh();
+			}
 		}
 
 		protected override void OnViewAttached(object view, object context)

@@ -274,7 +274,8 @@ namespace HarvesterCore
 
         /// <summary>
         /// Finds the page's contacts, regions and categories, keeps it when the project's filters
-        /// let it through, counts it, and queues its links.
+        /// let it through, counts it, and queues its links. A page already in the results, as one
+        /// that Continue takes again, is neither kept nor counted again.
         /// </summary>
         private void Process(CoreUrlBase url, String text, String html, List<String> links)
         {
@@ -307,8 +308,10 @@ namespace HarvesterCore
                 keep &= !results.Categories.Any(general.CategoriesDeny.Contains)
                     && (general.CategoriesAllow.Count == 0 || results.Categories.Any(general.CategoriesAllow.Contains));
             }
-            StatList.Add(typeof(CoreStat), "PagesCount", 1);
-            if (keep)
+            Boolean known = Database.UrlList.Any(u => u.Url == url.Url);
+            if (!known)
+                StatList.Add(typeof(CoreStat), "PagesCount", 1);
+            if (keep && !known)
             {
                 // Each allowed mask and region counts the kept pages it was found on.
                 foreach (CoreUrlContacts contacts in results.Contacts.Where(c => c.Count > 0))

@@ -26,10 +26,11 @@ namespace csExWB
 
     /// <summary>
     /// Proxy of every cEXWB in the process, per scheme, e.g. "http=proxy:8080;https=proxy:8080".
+    /// Until SetProxy or UnsetProxy is called, the system's proxy is used.
     /// </summary>
     public static class TMyIEProxy
     {
-        private static volatile Dictionary<String, String> _proxies = new Dictionary<String, String>();
+        private static volatile Dictionary<String, String> _proxies;
 
         public static void SetProxy(String proxy)
         {
@@ -52,12 +53,16 @@ namespace csExWB
         }
 
         /// <summary>
-        /// The proxy set for the scheme, or null for a direct connection.
+        /// The proxy set for the scheme, or null for a direct connection; the system's proxy
+        /// while none was set or unset.
         /// </summary>
         internal static IWebProxy GetProxy(String scheme)
         {
+            Dictionary<String, String> proxies = _proxies;
             String address;
-            return _proxies.TryGetValue(scheme, out address) ? new Proxy(new Uri("http://" + address)) : null;
+            if (proxies == null)
+                return WebRequest.DefaultWebProxy;
+            return proxies.TryGetValue(scheme, out address) ? new Proxy(new Uri("http://" + address)) : null;
         }
 
         /// <summary>

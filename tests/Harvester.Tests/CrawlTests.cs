@@ -147,6 +147,15 @@ namespace Harvester.Tests
             Assert.Equal(new[] { _start, b, c }, _core.Database.UrlList.Select(u => u.Url));
             Assert.Equal(1, _server.Hits["/start"]);
             Assert.Equal(100, _core.Project.Progress);
+
+            // From the top again (the progress bar dragged back): no page is kept or counted twice,
+            // and the links of the pages kept before are followed.
+            _core.Project.Progress = 0;
+            _core.Project.LinkMaxDepth = 1;
+            Run(_core.Continue);
+            Assert.Equal(new[] { _start, b, c, _server.Url + "a" }, _core.Database.UrlList.Select(u => u.Url));
+            Assert.Equal(4, _core.CoreStat.GetStatValue("PagesCount").Value);
+            Assert.Equal(2, _server.Hits["/start"]);
         }
 
         [Fact]
