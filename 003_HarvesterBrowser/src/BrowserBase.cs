@@ -27,6 +27,11 @@ namespace HarvesterBrowser
         protected String _httpSource;
 
         /// <summary>
+        /// The last page was read from the cache, not from the server.
+        /// </summary>
+        private Boolean _fromCache;
+
+        /// <summary>
         /// Removes script and style blocks and comments before parsing. Singleline lets them span
         /// lines, and lazy matching stops at the first closing tag.
         /// </summary>
@@ -107,7 +112,8 @@ namespace HarvesterBrowser
 
                 // A cached copy of the page is read in place of the server, as BrowserIE does.
                 String cached = CachedUrl(_lastUrl);
-                if (cached != null && File.Exists(cached))
+                _fromCache = cached != null && File.Exists(cached);
+                if (_fromCache)
                 {
                     _httpSource = File.ReadAllText(cached, Encoding.UTF8);
                     LogInfo("loaded_from_cache", cached);
@@ -248,7 +254,7 @@ namespace HarvesterBrowser
                             // reports Error.
                             ParseDocument();
                             // Only a page from the server goes to the cache.
-                            if (CachePath != null && !File.Exists(CachedUrl(_lastUrl)))
+                            if (CachePath != null && !_fromCache)
                                 WriteToCache();
                             NotifyConnectionStateChanged(BrowserState.Downloaded, true);
                             first = true;
