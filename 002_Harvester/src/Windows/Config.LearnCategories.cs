@@ -204,15 +204,8 @@ namespace Harvester.Windows
                         if (uri != null)
                         {
                             // Throttle: while more browsers are taken than ThreadsCount, finished
-                            // pages are taught here on the worker thread. It only sleeps when
-                            // there was nothing to teach.
-                            while (IsActive && browserPool.Taken > config.System.ThreadsCount)
-                            {
-                                if (!TeachCategory())
-                                {
-                                    Thread.Sleep(100);
-                                }
-                            }
+                            // pages are taught here on the worker thread.
+                            TeachWhileTaken(config.System.ThreadsCount);
                             browserPool.Synchronize(Download, new DownloadTask(uri, Path.GetFileNameWithoutExtension(fileItem.Name)));
                         }
                     }
@@ -223,13 +216,7 @@ namespace Harvester.Windows
                 }
             }
             // Every address is handed out: the downloads still running are waited for and taught.
-            while (IsActive && browserPool.Taken > 0)
-            {
-                if (!TeachCategory())
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            TeachWhileTaken(0);
             TeachCategory();
             // A run that was not stopped goes on to post-processing when AutoPostProcess is on.
             // StartPostProcessing runs on the UI thread, so its BackgroundWorker raises
@@ -376,6 +363,21 @@ namespace Harvester.Windows
                     }
                 }
                 browserPool.Put(client);
+            }
+        }
+
+        /// <summary>
+        /// Teaches the pages that arrive while more than taken browsers are out and the run is
+        /// active. It only sleeps when there was nothing to teach.
+        /// </summary>
+        private void TeachWhileTaken(int taken)
+        {
+            while (IsActive && browserPool.Taken > taken)
+            {
+                if (!TeachCategory())
+                {
+                    Thread.Sleep(100);
+                }
             }
         }
 
