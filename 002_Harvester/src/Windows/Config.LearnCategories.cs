@@ -324,10 +324,15 @@ namespace Harvester.Windows
                 return;
             }
             client.UserData = state;
-            client.Download(
+            // A download that does not start (a host that IdnMapping can't convert) gives its
+            // browser back at once, so that the run still ends.
+            if (!client.Download(
                 ((DownloadTask)state).url, 
                 config.Network.TimeoutConnect,
-                config.Network.TimeoutCommand);
+                config.Network.TimeoutCommand))
+            {
+                browserPool.Put(client);
+            }
         }
 
         private void ConnectionStateChanged(object sender, object state)
