@@ -191,6 +191,11 @@ namespace HarvesterBrowser
                 NavigateError();
             }
 
+            // A response refused above (not text, unknown charset) is closed, so its connection is
+            // freed.
+            if (_httpResp != null)
+                _httpResp.Close();
+
             _timer.Change(Timeout.Infinite, Timeout.Infinite);
             return false;
         }

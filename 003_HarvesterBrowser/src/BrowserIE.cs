@@ -334,6 +334,7 @@ using IfacesEnumsStructsClasses;
         {
             DisposeBrowser();
 
+            connect.Dispose();
             command.Dispose();
         }
     }

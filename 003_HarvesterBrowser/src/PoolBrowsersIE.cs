@@ -218,11 +218,14 @@ namespace HarvesterBrowser
         }
 
         /// <summary>
-        /// Exit is posted, so disposal finishes on the pool thread after this returns.
+        /// Exit is posted, so disposal finishes on the pool thread after this returns. A pool that
+        /// was never started has no thread to post to. The process-wide handler goes either way.
         /// </summary>
         protected override void IntDispose()
         {
-            Exit();
+            Application.ThreadException -= Application_ThreadException;
+            if (PoolContext != null)
+                Exit();
         }
 
         /// <summary>

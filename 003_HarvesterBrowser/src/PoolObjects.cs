@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace HarvesterBrowser
 {
@@ -48,7 +49,7 @@ namespace HarvesterBrowser
             while (Result == null)
                 if (_objects.TryDequeue(out Result) == false)
                 {
-                    _counter++;
+                    Interlocked.Increment(ref _counter);
 
                     Result = _objectGenerator();
                 }

@@ -87,7 +87,8 @@ namespace Harvester.Tests
         [InlineData("IE")]
         public void PoolDownloadsTextAndLinks(String kind)
         {
-            using (var f = new Fetcher(kind))
+            var f = new Fetcher(kind);
+            using (f)
             {
                 Assert.Equal(BrowserState.Downloaded, f.Fetch(_page));
                 Assert.Contains("Hello & welcome", f.Browser.lastText());
@@ -96,6 +97,9 @@ namespace Harvester.Tests
                 Assert.Equal(new[] { _server.Url + "a", _server.Url + "b" }, f.Browser.lastLinks());
                 Assert.Equal(0, f.Pool.Taken);
             }
+            // Disposing ends the IE pool's own thread.
+            var ie = f.Pool as PoolBrowsersIE;
+            Assert.True(ie == null || SpinWait.SpinUntil(() => !ie.IsStarted, 5000));
         }
 
         [Theory]
@@ -106,6 +110,14 @@ namespace Harvester.Tests
             using (var f = new Fetcher(kind))
             {
                 Assert.Equal(BrowserState.Error, f.Fetch(_server.Add("/missing", "gone", 404)));
+                if (kind == "Agil")
+                {
+                    // A page that is not text is an error, and its connection is freed for the next.
+                    ServicePointManager.FindServicePoint(new Uri(_page)).ConnectionLimit = 1;
+                    _server.Pages["/image"] = new PageServer.Page { ContentType = "image/png", Body = "PNG" };
+                    Assert.Equal(BrowserState.Error, f.Fetch(_server.Url + "image"));
+                    Assert.Equal(BrowserState.Downloaded, f.Fetch(_page));
+                }
                 Assert.Equal(BrowserState.Timeout, f.Fetch(_server.Add("/slow", "late", 200, 9000)));
             }
         }
