@@ -488,9 +488,9 @@ namespace Harvester
 			this.WindowWidth = this._Window.Width;
 			this.WindowHeight = this._Window.Height;
 			this.Save();
-			Process.GetCurrentProcess().Kill();
 			this.Core.Dispose();
 			CoreInstance.ShutDown();
+			Process.GetCurrentProcess().Kill();
 			return System.Threading.Tasks.Task.FromResult(true);
 		}
 
@@ -884,7 +884,16 @@ namespace Harvester
 				{
 					return false;
 				}
-				this.ParentModel.ConfigProject = (WConfigProjectViewModel)JsonConvert.DeserializeObject(str, this.ParentModel.ConfigProject.GetType(), jsonSerializerSetting);
+				WConfigProjectViewModel project;
+				try
+				{
+					project = (WConfigProjectViewModel)JsonConvert.DeserializeObject(str, this.ParentModel.ConfigProject.GetType(), jsonSerializerSetting);
+				}
+				catch (JsonException)
+				{
+					return false;
+				}
+				this.ParentModel.ConfigProject = project;
 				this.ParentModel.restoreChildLinks();
 				// The database sits beside the project: "a.json" uses "a.json.db".
 				HarvesterCore.CoreProject.Database.Read(String.Concat(this.ParentModel.ProjectName, ".db"), null);
@@ -904,21 +913,31 @@ namespace Harvester
 				string str = Utils.ShowOpenFileDialog(LocalizationCore.GetLocString("OpenProject"), this.GetProjectFilter());
 				if (str != null)
 				{
+					// A file that does not load leaves the current project under its own name.
+					string current = this.ParentModel.ProjectName;
 					this.ParentModel.ProjectName = str;
-					this.ReadProject();
+					if (!this.ReadProject())
+					{
+						this.ParentModel.ProjectName = current;
+					}
 				}
 			}
 
-			public void SaveProject()
+			/// <summary>
+			/// True when the project file was written.
+			/// </summary>
+			public bool SaveProject()
 			{
 				try
 				{
 					this.WriteProject();
 					this.ParentModel.Log.Info(string.Concat(new string[] { LocalizationCore.GetLocString("Project"), ":", this.ParentModel.ProjectName, " ", LocalizationCore.GetLocString("saved") }));
+					return true;
 				}
 				catch
 				{
 					this.ParentModel.Log.Error(string.Concat(new string[] { LocalizationCore.GetLocString("Project"), ":", this.ParentModel.ProjectName, " ", LocalizationCore.GetLocString("not"), " ", LocalizationCore.GetLocString("saved") }));
+					return false;
 				}
 			}
 
@@ -943,10 +962,18 @@ namespace Harvester
 				string str = Utils.ShowSaveFileDialog(LocalizationCore.GetLocString("SaveProjectAs"), ".json", this.GetProjectFilter());
 				if (str != null)
 				{
+					string current = this.ParentModel.ProjectName;
 					this.ParentModel.ProjectName = str;
-					this.SaveProject();
-					// The database is copied to the new name plus ".db".
-					HarvesterCore.CoreProject.Database.SaveAs(String.Concat(this.ParentModel.ProjectName, ".db"));
+					// The database is copied to the new name plus ".db"; a file not written keeps the
+					// current name.
+					if (this.SaveProject())
+					{
+						HarvesterCore.CoreProject.Database.SaveAs(String.Concat(this.ParentModel.ProjectName, ".db"));
+					}
+					else
+					{
+						this.ParentModel.ProjectName = current;
+					}
 				}
 			}
 

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using BayesClassifier;
+using Harvester.core;
+using Harvester.CoreLocalization;
 using Harvester.Windows;
 using HarvesterCore;
 using HarvesterCore.activation;
@@ -135,9 +138,21 @@ namespace Harvester.Tests
             Assert.Equal(new[] { "Email" }, general.MasksAllow.Select(m => m.Name));
             Assert.Equal(-1, phone.Index);
 
+            var north = new RegionSelectionModel { General = general, Name = "North" };
+            var south = new RegionSelectionModel { General = general, Name = "South" };
+            north.Allow = true;
+            south.Allow = true;
+            south.MoveUp();
+            Assert.Equal(new[] { "South", "North" }, general.RegionsAllow.Select(r => r.Name));
+            Assert.Equal(new[] { "Email" }, general.MasksAllow.Select(m => m.Name));
+
             var sport = new CategorySelectionModel { General = general, Name = "sport" };
             sport.Allow = sport.Deny = true;
             Assert.True(general.CategoriesAllow.Contains("sport") && general.CategoriesDeny.Contains("sport"));
+            // The link filter's choices, for an enum type or its nullable form.
+            LocalizationCore.SetLocalizationEngine(new LocalizationCore());
+            var choices = (EnumerationExtension.EnumerationMember[])new EnumerationExtension(typeof(LinkFilterType?)).ProvideValue(null);
+            Assert.Equal(Enum.GetValues(typeof(LinkFilterType)).Cast<object>(), choices.Select(c => c.Value));
         }
 
         [Fact]

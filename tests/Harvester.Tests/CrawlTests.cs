@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Harvester.core;
 using Harvester.CoreLocalization;
 using HarvesterBrowser;
 using HarvesterCore;
@@ -156,6 +158,26 @@ namespace Harvester.Tests
             Assert.Equal(new[] { _start, b, c, _server.Url + "a" }, _core.Database.UrlList.Select(u => u.Url));
             Assert.Equal(4, _core.CoreStat.GetStatValue("PagesCount").Value);
             Assert.Equal(2, _server.Hits["/start"]);
+        }
+
+        [Fact]
+        public void ConnectionsGiveEachBrowserItsOwnRowWhileThreadsReport()
+        {
+            // The main window's list of connections, as it is joined to the core's browser states.
+            var connections = new ConnectionsList();
+            var urlStateChanged = (EventHandler<Object>)Delegate.CreateDelegate(typeof(EventHandler<Object>), connections,
+                typeof(ConnectionsList).GetMethod("UrlStateChanged", BindingFlags.NonPublic | BindingFlags.Instance));
+            Browser[] browsers = Enumerable.Range(0, 1000).Select(i => new Browser()).ToArray();
+            Thread[] threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+            {
+                for (Int32 i = t; i < browsers.Length; i += 4)
+                    urlStateChanged(browsers[i], BrowserState.Created);
+            })).ToArray();
+            Array.ForEach(threads, t => t.Start());
+            Array.ForEach(threads, t => t.Join());
+
+            Assert.Equal(Enumerable.Range(0, 1000), browsers.Select(b => b.Id).OrderBy(id => id));
+            Assert.Equal(1000, connections.Distinct().Count());
         }
 
         [Fact]

@@ -236,16 +236,7 @@ namespace Harvester.Controls
         public ItemsProgress ItemsControl
         {
             get { return (ItemsProgress)GetValue(ItemsControlProperty); }
-            set
-            {
-                if (ItemsControl != null)
-                {
-                    ItemsControl.ListItems.SelectionChanged -= ListItems_SelectionChanged;
-                }
-
-                SetValue(ItemsControlProperty, value);
-                ItemsControl.ListItems.SelectionChanged += ListItems_SelectionChanged;
-            }
+            set { SetValue(ItemsControlProperty, value); }
         }
 
         private void ListItems_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -295,14 +286,22 @@ namespace Harvester.Controls
             }
         }
 
-        void ItemsControlChanged()
+        void ItemsControlChanged(ItemsProgress old)
         {
-            ItemsControl.ListItems.SelectionChanged += ListItems_SelectionChanged;
+            if (old != null)
+            {
+                old.ListItems.SelectionChanged -= ListItems_SelectionChanged;
+            }
+
+            if (ItemsControl != null)
+            {
+                ItemsControl.ListItems.SelectionChanged += ListItems_SelectionChanged;
+            }
         }
 
         static void ItemsControlPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ItemsController)d).ItemsControlChanged();
+            ((ItemsController)d).ItemsControlChanged((ItemsProgress)e.OldValue);
         }
 
         private void Sort_OnChecked(object sender, RoutedEventArgs e)

@@ -52,6 +52,9 @@ namespace Harvester.Controls
             ListWords.Click += ItemsClick;
             CloudWords.Click += ItemsClick;
             PreviewMouseWheel += CloudTag_PreviewMouseWheel;
+            // Each control has its own lists; the words list is hooked by its change callback.
+            SelectedWords = new System.Collections.ObjectModel.ObservableCollection<IItemValue>();
+            SetValue(WeightedWordsDictionaryProperty, new ItemValuesList());
         }
 
         public int WordsCount

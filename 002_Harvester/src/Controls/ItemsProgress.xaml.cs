@@ -148,7 +148,7 @@ namespace Harvester.Controls
         public int PageSize
         {
             get { return (int) GetValue(PageSizeProperty); }
-            set { SetValue(PageSizeProperty, value); }
+            set { SetValue(PageSizeProperty, value); ShowPagedItems(); }
         }
 
         public ScrollBarVisibility VerticalScrollBarVisibility
@@ -248,12 +248,12 @@ namespace Harvester.Controls
             // ItemsInt notification below makes the sorter binding pick it up.
             ItemsInt = new ItemValuesList();
             var count = 0;
-            // count is 1-based and is incremented before the checks, so an item is skipped while
-            // its position is below StartIndex. PageSize 0 means the page has no size limit.
+            // count is 1-based and is incremented before the checks, so the first StartIndex items
+            // are skipped. PageSize 0 means the page has no size limit.
             foreach (var item in _itemsView.Cast<IItemValue>())
             {
                 count++;
-                if (count < StartIndex)
+                if (count <= StartIndex)
                     continue;
 
                 if ((PageSize != 0) && ((count - StartIndex) > PageSize))
@@ -308,9 +308,14 @@ namespace Harvester.Controls
 
         private void ItemsChanged()
         {
+            // The view of the previous Items is let go; a null Items has no view.
+            if (_itemsView != null)
+                ((INotifyCollectionChanged)_itemsView).CollectionChanged -= ItemsProgress_CollectionChanged;
+
             _itemsView = (CollectionView)CollectionViewSource.GetDefaultView(Items);
 
-            ((INotifyCollectionChanged)_itemsView).CollectionChanged += ItemsProgress_CollectionChanged;
+            if (_itemsView != null)
+                ((INotifyCollectionChanged)_itemsView).CollectionChanged += ItemsProgress_CollectionChanged;
 
             ShowPagedItems();
         }
@@ -374,11 +379,11 @@ namespace Harvester.Controls
                 // A red bottom border marks a bar that has been dragged.
                 progressBar.BorderBrush = new SolidColorBrush(Brushes.Red.Color);
                 progressBar.BorderThickness = new Thickness(0, 0, 0, 2);
-                // The X position is scaled by the range width but not offset by Minimum. With
-                // width 200, X 50 and range 0 to 100, the value is 25. Assigning Value directly
-                // replaces the template's OneWay binding, and the item's own Value is not changed
-                // here.
-                progressBar.Value = (e.GetPosition(progressBar).X/progressBar.ActualWidth)*(progressBar.Maximum - progressBar.Minimum);
+                // The X position is scaled by the range width and offset by Minimum. With width
+                // 200, X 50 and range 10 to 110, the value is 35. Assigning Value directly replaces
+                // the template's OneWay binding, so the item's own Value is set too.
+                progressBar.Value = progressBar.Minimum + (e.GetPosition(progressBar).X/progressBar.ActualWidth)*(progressBar.Maximum - progressBar.Minimum);
+                ((IItemValue)progressBar.DataContext).Value = progressBar.Value;
             }
         }
 

@@ -84,6 +84,10 @@ namespace Harvester.Controls
 
             LogConnection o = (LogConnection)d;
 
+            // The previous list no longer reaches this control.
+            if (e.OldValue != null)
+                ((ConnectionsList)e.OldValue).CollectionChanged -= o.Items_CollectionChanged;
+
             o.BindItems();
         }
     }

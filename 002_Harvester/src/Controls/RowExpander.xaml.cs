@@ -31,7 +31,7 @@ namespace Harvester.Controls
         public static readonly DependencyProperty IsHaveSplitterProperty = DependencyProperty.Register("IsHaveSplitter",
          typeof(bool), typeof(RowExpander), new UIPropertyMetadata(true));
 
-        public static readonly DependencyProperty IsCheckBoxVisibleProperty = DependencyProperty.Register("IsCheckBox",
+        public static readonly DependencyProperty IsCheckBoxVisibleProperty = DependencyProperty.Register("IsCheckBoxVisible",
         typeof(bool), typeof(RowExpander), new UIPropertyMetadata(false));
 
         /// <summary>

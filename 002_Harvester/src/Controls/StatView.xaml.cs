@@ -13,12 +13,12 @@ namespace Harvester.Controls
             new System.Windows.UIPropertyMetadata(new StatList()));
 
         /// <summary>
-        /// The property is registered under the name "Source1", not "Source".
+        /// However Source is set, its change callback refreshes Items.
         /// </summary>
-        public static readonly System.Windows.DependencyProperty SourceProperty = System.Windows.DependencyProperty.Register("Source1", 
+        public static readonly System.Windows.DependencyProperty SourceProperty = System.Windows.DependencyProperty.Register("Source", 
             typeof(Type), 
             typeof(StatView), 
-            new System.Windows.UIPropertyMetadata(null));
+            new System.Windows.UIPropertyMetadata(null, SourceChanged));
 
         public StatView()
         {
@@ -34,10 +34,12 @@ namespace Harvester.Controls
             set
             {
                 SetValue(SourceProperty, value);
-                // Items is refreshed only through this setter, because SourceProperty has no
-                // change callback.
-                SetValue(ItemsProperty, StatList.Get(this.Source));
             }
+        }
+
+        private static void SourceChanged(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
+        {
+            d.SetValue(ItemsProperty, StatList.Get((Type)e.NewValue));
         }
 
         public StatList Items

@@ -18,8 +18,11 @@ namespace Harvester.Controls
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Binds two ways by default, so typed sets go back to the source and the binding stays.
+        /// </summary>
         public static readonly DependencyProperty WordSetProperty =
-            DependencyProperty.Register("Set", typeof(SortedSet<string>), typeof(WordSet), new UIPropertyMetadata(new SortedSet<string>(), WordSetChanged));
+            DependencyProperty.Register("Set", typeof(SortedSet<string>), typeof(WordSet), new FrameworkPropertyMetadata(new SortedSet<string>(), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, WordSetChanged));
 
         private static void WordSetChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {

@@ -228,7 +228,7 @@ namespace Harvester.Windows
         private void Move(int offset)
         {
             var index = Index;
-            General.MasksAllow.Move(index, index + offset);
+            AllowCollection.Move(index, index + offset);
         }
     }
 

@@ -536,7 +536,8 @@ namespace Harvester.Windows
             }
             _isCloudUpdated = true;
             EnumerableCategory _category = new EnumerableCategory("", new BayesClassifier.ExcludedWords(config.Filters.ClassifierExcludedWords));
-            _category.TeachCategory(new StringReader(DataView));
+            // A text that failed to load (null) has no words.
+            _category.TeachCategory(new StringReader(DataView ?? ""));
             ViewWords.Clear();
             ViewWords.AddRange(_category.storage.Phrases.Select(pair => new WordPairAdapter(pair)).OrderByDescending(o => o.Value).Cast<IItemValue>());
         }

@@ -129,14 +129,13 @@ namespace Harvester.Windows
             set { storage.ModeHTML = value; refreshResults(); }
         }
 
-        private string _expression;
         [DataMember]
         public String MaskExpression
         {
-            get { return _expression; }
+            get { return storage.Mask; }
             set
             {
-                _expression = value;
+                storage.Mask = value;
                 NotifyOfPropertyChange(()=>MaskExpression);
                 // Every edit re-runs the mask against Example.
                 refreshResults(); 
@@ -214,9 +213,8 @@ namespace Harvester.Windows
             Results = new ObservableCollection<MatchResult>();
             // Type 0, the default, takes a substitution.
             IsSubstitutionEnabled = true;
-            // Non-null start values, since refreshResults passes them on.
+            // A non-null start value, since refreshResults passes it on.
             _example = "";
-            _expression = "";
         }
 
         public CoreMaskConfiguration storage { get; set; }
@@ -225,9 +223,6 @@ namespace Harvester.Windows
 
         private void refreshResults()
         {
-            // The expression is copied into storage before the resolver is built from it.
-            storage.Mask = MaskExpression;
-
             // Any exception from building or running the resolver, such as a bad expression, sets
             // the error flag and clears the preview instead of escaping to the binding.
             try 

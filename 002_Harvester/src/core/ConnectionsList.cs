@@ -20,7 +20,8 @@ namespace Harvester.core
 		internal void UrlStateChanged(object sender, object state)
 		{
             Browser browser = (Browser)sender;
-            lock (browser) {
+            // One lock for the list: browsers on different threads share maxId and the rows.
+            lock (this) {
                 ConnectionModel newConn;
                 // Id -1 marks a browser not yet seen since the last reset: it takes the next id,
                 // and its row Id - startId is replaced if it exists, otherwise appended.

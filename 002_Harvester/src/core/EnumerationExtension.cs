@@ -59,14 +59,14 @@ namespace Harvester.core
                 if (_enumType == value)
                     return;
 
-                // Validation looks through Nullable<T>, so an enum? passes the check; the type is
-                // stored as given.
+                // Validation looks through Nullable<T>, so an enum? passes the check; its enum is
+                // stored, which GetValues and GetField take.
                 var enumType = Nullable.GetUnderlyingType(value) ?? value;
 
                 if (enumType.IsEnum == false)
                     throw new ArgumentException("Type must be an Enum.");
 
-                _enumType = value;
+                _enumType = enumType;
             }
         }
 
