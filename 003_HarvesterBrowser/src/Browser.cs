@@ -97,8 +97,8 @@ namespace HarvesterBrowser
         /// </summary>
         protected void watchDogReset()
         {
-            Int32 nn = (Int32)(_commandTimeoutMs * 1.1);
-            _watchDog.Change(nn, nn);
+            Int32 period = (Int32)(_commandTimeoutMs * 1.1);
+            _watchDog.Change(period, period);
         }
 
         protected void watchDogStop()
@@ -135,10 +135,10 @@ namespace HarvesterBrowser
         {
             if (!_lastUrl.StartsWith("file:"))
             {
-                var p = CachedUrl(_lastUrl);
-                if (p != null)
-                    System.IO.File.WriteAllText(p, _html, System.Text.Encoding.UTF8);
-                LogInfo("cached to",p);
+                var cacheFile = CachedUrl(_lastUrl);
+                if (cacheFile != null)
+                    System.IO.File.WriteAllText(cacheFile, _html, System.Text.Encoding.UTF8);
+                LogInfo("cached to",cacheFile);
             }
         }
 

@@ -24,16 +24,13 @@ namespace HarvesterBrowser
 
             // Nodes are copied into arrays before removal, so the tree is not changed while
             // Descendants is being enumerated.
-            var c = _doc.DocumentNode.Descendants("script").ToArray();
-            foreach (var item in c)
+            foreach (var item in _doc.DocumentNode.Descendants("script").ToArray())
                 item.Remove();
 
-            var d = _doc.DocumentNode.Descendants("style").ToArray();
-            foreach (var item in d)
+            foreach (var item in _doc.DocumentNode.Descendants("style").ToArray())
                 item.Remove();
 
-            var e = _doc.DocumentNode.Descendants().OfType<HtmlCommentNode>().ToArray();
-            foreach (var item in e)
+            foreach (var item in _doc.DocumentNode.Descendants().OfType<HtmlCommentNode>().ToArray())
                 item.Remove();
 
             _html = _doc.DocumentNode.OuterHtml;

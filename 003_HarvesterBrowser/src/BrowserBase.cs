@@ -233,7 +233,7 @@ namespace HarvesterBrowser
         {
             //для больших страниц не создавать браузер будет каждый раз
 
-            Boolean first = false;
+            Boolean parsed = false;
 
             try
             {
@@ -243,10 +243,10 @@ namespace HarvesterBrowser
                     wait.WaitOne();
                     NotifyConnectionStateChanged(BrowserState.Loading, true);
 
-                    // first is true only after a successful parse. The parser object is therefore
+                    // parsed is true only after a successful parse. The parser object is therefore
                     // reused after a success and recreated after any failure.
-                    if (!first) CreateBrowser();
-                    first = false;
+                    if (!parsed) CreateBrowser();
+                    parsed = false;
 
                     if (DoDownload())
                     {
@@ -262,7 +262,7 @@ namespace HarvesterBrowser
                             if (CachePath != null && !_fromCache)
                                 WriteToCache();
                             NotifyConnectionStateChanged(BrowserState.Downloaded, true);
-                            first = true;
+                            parsed = true;
                         }
                         catch
                         {

@@ -14,7 +14,7 @@ using IfacesEnumsStructsClasses;
     /// </summary>
     public class BrowserIE : Browser
     {
-        public DateTime LasTime;
+        public DateTime LastTime;
 
         private BrowserForm _mainForm;
 
@@ -76,18 +76,18 @@ using IfacesEnumsStructsClasses;
 
             // Percentage, e.g. 512 of 2048 gives 25. A zero progressmax yields infinity, which is
             // above 100 so the control is stopped, or NaN when progress is also zero.
-            Double val = e.progress * 100.0 / e.progressmax;
+            Double percent = e.progress * 100.0 / e.progressmax;
 
-            if (val > 100)
+            if (percent > 100)
                 _browser.Stop();
 
 
             // Only steps of more than one percent restart the command timer and notify, so the
             // command timeout counts from the last real progress.
-            if (val - this.Progress > 1)
+            if (percent - this.Progress > 1)
             {
-                LasTime = DateTime.Now;
-                this.Progress = val;
+                LastTime = DateTime.Now;
+                this.Progress = percent;
                 this.BrowserState = _states[_browser.ReadyState];
 
                 command.Stop();
@@ -172,10 +172,10 @@ using IfacesEnumsStructsClasses;
             _browser.Silent = true;
 
             _lastUrl = url.AbsoluteUri;
-            var p = CachedUrl(url.AbsoluteUri);
-            if (p != null && File.Exists(p))
+            var cacheFile = CachedUrl(url.AbsoluteUri);
+            if (cacheFile != null && File.Exists(cacheFile))
             {                
-                _browser.Navigate(new Uri("file:///" + p).AbsoluteUri, 4746);
+                _browser.Navigate(new Uri("file:///" + cacheFile).AbsoluteUri, 4746);
                 LogInfo("loaded_from_cache","");
             }
             else

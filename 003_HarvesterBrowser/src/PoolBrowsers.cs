@@ -77,7 +77,7 @@ namespace HarvesterBrowser
             if (!IsStarted)
                 return null;
 
-            T item = (T)_browsers.GetObject();
+            T item = _browsers.GetObject();
             
             item.CachePath = CachePath;
             return item;

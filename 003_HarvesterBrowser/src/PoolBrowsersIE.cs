@@ -31,7 +31,7 @@ namespace HarvesterBrowser
         {
             get
             {
-                return (Int32)PoolContext.ItemsCount + base.Taken;
+                return PoolContext.ItemsCount + base.Taken;
             }
         }
 
@@ -48,12 +48,12 @@ namespace HarvesterBrowser
             {
                 if (PoolBrowsersProxy.Use)
                 {
-                    var port = PoolBrowsersProxy.Address + ":" + PoolBrowsersProxy.Port;
+                    var server = PoolBrowsersProxy.Address + ":" + PoolBrowsersProxy.Port;
 
                     if (PoolBrowsersProxy.Type.Contains("http"))
-                        TMyIEProxy.SetProxy("http=" + port + ";https=" + port);
+                        TMyIEProxy.SetProxy("http=" + server + ";https=" + server);
                     else
-                        TMyIEProxy.SetProxy(PoolBrowsersProxy.Type + "=" + port);
+                        TMyIEProxy.SetProxy(PoolBrowsersProxy.Type + "=" + server);
                 }
                 else
                     TMyIEProxy.UnsetProxy();
@@ -246,14 +246,14 @@ namespace HarvesterBrowser
         /// </summary>
         private static void WatchDog(Object state)
         {
-            PoolBrowsersIE b = (PoolBrowsersIE)state;
+            PoolBrowsersIE pool = (PoolBrowsersIE)state;
 
-            if (b.IsStarted)
+            if (pool.IsStarted)
             {
-                b.exLogger.Error("Pool:Watchdog1");
+                pool.exLogger.Error("Pool:Watchdog1");
 
-                Thread t = b._thread;
-                b._thread = null;
+                Thread t = pool._thread;
+                pool._thread = null;
                 try
                 {
                     t.Abort();
@@ -264,8 +264,8 @@ namespace HarvesterBrowser
             }
             else
             {
-                b.IntStartThread();
-                b.exLogger.Error("Pool:Watchdog2");
+                pool.IntStartThread();
+                pool.exLogger.Error("Pool:Watchdog2");
             }
         }
     }

@@ -64,8 +64,7 @@ namespace HarvesterBrowser
         /// </summary>
         public void PutObject(T item)
         {
-            Int32 i;
-            _takenObjects.TryRemove(item, out i);
+            _takenObjects.TryRemove(item, out _);
             _objects.Enqueue(item);
         }
 
@@ -89,18 +88,10 @@ namespace HarvesterBrowser
         public void Clear()
         {
             foreach(T item in _takenObjects.Keys)
-            {
-                IDisposable d = item as IDisposable;
-                if(d != null)
-                    d.Dispose();
-            }
+                item.Dispose();
 
             foreach (T item in _objects)
-            {
-                IDisposable d = item as IDisposable;
-                if (d != null)
-                    d.Dispose();
-            }
+                item.Dispose();
 
             _objects = new ConcurrentQueue<T>();
             _takenObjects.Clear();
