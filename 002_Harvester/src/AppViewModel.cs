@@ -499,10 +499,10 @@ namespace Harvester
 		/// </summary>
 		public void Save()
 		{
-			string str = JsonConvert.SerializeObject(this, Formatting.Indented);
-			Properties.Settings.Default.ApplicationSettings = str;
+			string json = JsonConvert.SerializeObject(this, Formatting.Indented);
+			Properties.Settings.Default.ApplicationSettings = json;
 			Properties.Settings.Default.Save();
-			System.IO.File.WriteAllText(CoreWorkspace.GetFile(AppViewModel.getCfgName()), str);
+			System.IO.File.WriteAllText(CoreWorkspace.GetFile(AppViewModel.getCfgName()), json);
 		}
 
 		/// <summary>
@@ -548,7 +548,7 @@ namespace Harvester
 			return String.Concat(Assembly.GetCallingAssembly().GetName().Name, ".cfg");
 		}
 
-		public static AppViewModel Load(IWindowManager _windowManager)
+		public static AppViewModel Load(IWindowManager windowManager)
 		{
 			JsonSerializerSettings jsonSerializerSetting = new JsonSerializerSettings()
 			{
@@ -557,7 +557,7 @@ namespace Harvester
 			string name = AppViewModel.getCfgName();
 			CoreWorkspace.LocateFile(name);
 			AppViewModel appViewModel = (AppViewModel)JsonConvert.DeserializeObject(System.IO.File.ReadAllText(CoreWorkspace.GetFile(name)), typeof(AppViewModel), jsonSerializerSetting);
-			appViewModel._windowManager = _windowManager;
+			appViewModel._windowManager = windowManager;
 			// These self-assignments rerun the setters so the core holds the deserialized config
 			// and project, and writes to the common log.
 			appViewModel.ConfigCommon = appViewModel.ConfigCommon;
@@ -584,14 +584,14 @@ namespace Harvester
 			this._log.Info(LocalizationCore.GetLocString("Program started"));
 			string[] commandLineArgs = Environment.GetCommandLineArgs();
 			// args[1] is a StartCommands name. Open also expects a project path in args[2].
-			if ((commandLineArgs.Length > 1))
+			if (commandLineArgs.Length > 1)
 			{
-				StartCommands str = Utils.ParseEnum<StartCommands>(commandLineArgs[1]);
-				if (str == StartCommands.New)
+				StartCommands command = Utils.ParseEnum<StartCommands>(commandLineArgs[1]);
+				if (command == StartCommands.New)
 				{
 					this.ProjectName = null;
 				}
-				else if (str == StartCommands.Open)
+				else if (command == StartCommands.Open)
 				{
 					this.ProjectName = commandLineArgs[2];
 				}
@@ -625,17 +625,14 @@ namespace Harvester
 			this.Connections = new ConnectionsList();
 			// _instanceCount is an instance field and preCreate runs once per instance, so the
 			// logger name is the type name plus 0, e.g. "AppViewModel0".
-			string name = base.GetType().Name;
-			int num = this._instanceCount;
-			this._instanceCount = num + 1;
-			string str = String.Concat(name, num);
-			this._log = RichLoggers.GetLogger(str);
+			string logName = String.Concat(base.GetType().Name, this._instanceCount++);
+			this._log = RichLoggers.GetLogger(logName);
 			// Core must exist before LogCommonName, whose setter writes into it.
 			this.Core = new HarvesterCore.CoreInstance();
 			// The core works on the models' own config and project, as after Load.
 			this.ConfigCommon = this._configCommon;
 			this.ConfigProject = this._configProject;
-			this.LogCommonName = str;
+			this.LogCommonName = logName;
 			this.ConnectionPoints = new SpeedPoints();
 			this.LinksPoints = new SpeedPoints();
 			this.restoreChildLinks();
@@ -788,7 +785,7 @@ namespace Harvester
 				get
 				{
 					// A new project has no file yet, so only Save As applies.
-					return (!this.IsUnsaved ? false : !this.IsNew);
+					return this.IsUnsaved && !this.IsNew;
 				}
 			}
 
@@ -805,7 +802,7 @@ namespace Harvester
 				get
 				{
 					// Continue also needs some progress, i.e. Progress > 0.
-					return (!this.IsProjectStartEnabled ? false : this.ParentModel.project.Progress > 0);
+					return this.IsProjectStartEnabled && this.ParentModel.project.Progress > 0;
 				}
 			}
 
@@ -814,7 +811,7 @@ namespace Harvester
 				get
 				{
 					// Start needs the project saved and the work stopped.
-					return (this.IsStarted ? false : !this.IsUnsaved);
+					return !this.IsStarted && !this.IsUnsaved;
 				}
 			}
 
@@ -861,8 +858,7 @@ namespace Harvester
 
 			public string GetProjectFilter()
 			{
-				string filter = string.Concat(LocalizationCore.GetLocString("ProjectFiles"), " (.json)|*.json|", Utils.GetAllFilesFilter());
-				return filter;
+				return string.Concat(LocalizationCore.GetLocString("ProjectFiles"), " (.json)|*.json|", Utils.GetAllFilesFilter());
 			}
 
 			/// <summary>
@@ -879,15 +875,15 @@ namespace Harvester
 				{
 					Context = new StreamingContext(StreamingContextStates.Other, this.ParentModel.Core)
 				};
-				string str = Utils.LoadFile(this.ParentModel.ProjectName, this.ParentModel.Log);
-				if (str == null)
+				string json = Utils.LoadFile(this.ParentModel.ProjectName, this.ParentModel.Log);
+				if (json == null)
 				{
 					return false;
 				}
 				WConfigProjectViewModel project;
 				try
 				{
-					project = (WConfigProjectViewModel)JsonConvert.DeserializeObject(str, this.ParentModel.ConfigProject.GetType(), jsonSerializerSetting);
+					project = (WConfigProjectViewModel)JsonConvert.DeserializeObject(json, this.ParentModel.ConfigProject.GetType(), jsonSerializerSetting);
 				}
 				catch (JsonException)
 				{
@@ -899,7 +895,7 @@ namespace Harvester
 				HarvesterCore.CoreProject.Database.Read(String.Concat(this.ParentModel.ProjectName, ".db"), null);
 				this.IsUnsaved = false;
 				this.IsNew = false;
-				this.ParentModel.Log.Info(string.Concat(new string[] { LocalizationCore.GetLocString("Project"), ":", this.ParentModel.ProjectName, " ", LocalizationCore.GetLocString("loaded") }));
+				this.ParentModel.Log.Info(LocalizationCore.GetLocString("Project") + ":" + this.ParentModel.ProjectName + " " + LocalizationCore.GetLocString("loaded"));
 				return true;
 			}
 
@@ -910,12 +906,12 @@ namespace Harvester
 				{
 					return;
 				}
-				string str = Utils.ShowOpenFileDialog(LocalizationCore.GetLocString("OpenProject"), this.GetProjectFilter());
-				if (str != null)
+				string fileName = Utils.ShowOpenFileDialog(LocalizationCore.GetLocString("OpenProject"), this.GetProjectFilter());
+				if (fileName != null)
 				{
 					// A file that does not load leaves the current project under its own name.
 					string current = this.ParentModel.ProjectName;
-					this.ParentModel.ProjectName = str;
+					this.ParentModel.ProjectName = fileName;
 					if (!this.ReadProject())
 					{
 						this.ParentModel.ProjectName = current;
@@ -931,12 +927,12 @@ namespace Harvester
 				try
 				{
 					this.WriteProject();
-					this.ParentModel.Log.Info(string.Concat(new string[] { LocalizationCore.GetLocString("Project"), ":", this.ParentModel.ProjectName, " ", LocalizationCore.GetLocString("saved") }));
+					this.ParentModel.Log.Info(LocalizationCore.GetLocString("Project") + ":" + this.ParentModel.ProjectName + " " + LocalizationCore.GetLocString("saved"));
 					return true;
 				}
 				catch
 				{
-					this.ParentModel.Log.Error(string.Concat(new string[] { LocalizationCore.GetLocString("Project"), ":", this.ParentModel.ProjectName, " ", LocalizationCore.GetLocString("not"), " ", LocalizationCore.GetLocString("saved") }));
+					this.ParentModel.Log.Error(LocalizationCore.GetLocString("Project") + ":" + this.ParentModel.ProjectName + " " + LocalizationCore.GetLocString("not") + " " + LocalizationCore.GetLocString("saved"));
 					return false;
 				}
 			}
@@ -959,11 +955,11 @@ namespace Harvester
 
 			public void SaveProjectAs()
 			{
-				string str = Utils.ShowSaveFileDialog(LocalizationCore.GetLocString("SaveProjectAs"), ".json", this.GetProjectFilter());
-				if (str != null)
+				string fileName = Utils.ShowSaveFileDialog(LocalizationCore.GetLocString("SaveProjectAs"), ".json", this.GetProjectFilter());
+				if (fileName != null)
 				{
 					string current = this.ParentModel.ProjectName;
-					this.ParentModel.ProjectName = str;
+					this.ParentModel.ProjectName = fileName;
 					// The database is copied to the new name plus ".db"; a file not written keeps the
 					// current name.
 					if (this.SaveProject())

@@ -21,7 +21,7 @@ namespace Harvester.Windows
     /// Batch teaching: each *.txt file in CategoriesBase is named after a category and lists one
     /// page address per line.
     /// </summary>
-    public class PConfigCatigoriesBatchModel : ConfigApplicationViewModelBase, System.IDisposable
+    public class PConfigCategoriesBatchModel : ConfigApplicationViewModelBase, System.IDisposable
     {
         private PConfigCategoriesViewModel _configCategoriesViewModel;
 
@@ -84,7 +84,7 @@ namespace Harvester.Windows
 
         public double Progress { get; set; }
 
-        public PConfigCatigoriesBatchModel(PConfigCategoriesViewModel pConfigCategoriesViewModel)
+        public PConfigCategoriesBatchModel(PConfigCategoriesViewModel pConfigCategoriesViewModel)
         {
             _configCategoriesViewModel = pConfigCategoriesViewModel;
             browserPool.ConnectionStateChanged += ConnectionStateChanged;
@@ -149,11 +149,11 @@ namespace Harvester.Windows
         {
             // The fixed seed makes each run sample the same lines from the same files.
             Random rnd = new Random(123);
-            FileInfo[] fileInfo;
+            FileInfo[] files;
             try
             {
                 DirectoryInfo folder = new DirectoryInfo(CategoriesBase);
-                fileInfo = folder.GetFiles("*.txt");
+                files = folder.GetFiles("*.txt");
             }
             catch
             {
@@ -180,10 +180,10 @@ namespace Harvester.Windows
             }
             // Set after the trial write, which reports a missing cache path.
             browserPool.CachePath = UseCache ? CoreWorkspace.GetFile(CachePath) : null;
-            int fileCount = fileInfo.Count();
+            int fileCount = files.Count();
             for (int index = 0; index < fileCount && IsActive; index++)
             {
-                FileInfo fileItem = fileInfo[index];
+                FileInfo fileItem = files[index];
                 worker.ReportProgress(index * 100 / fileCount);
                 try
                 {

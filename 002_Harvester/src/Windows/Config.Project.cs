@@ -124,7 +124,7 @@ namespace Harvester.Windows
 
         public virtual bool Deny { get; set; }
 
-        public virtual int Occurencies { get; set; }
+        public virtual int Occurrences { get; set; }
 
         public virtual bool IsNotFirst { get; set; }
 
@@ -156,7 +156,7 @@ namespace Harvester.Windows
 
         protected abstract CoreProjectStatCollection AllowCollection { get;  }
 
-        public override int Occurencies
+        public override int Occurrences
         {
             get
             {
@@ -292,17 +292,17 @@ namespace Harvester.Windows
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
-        public BaseSelectCollection(CoreProject coreProject, System.Type T)
+        public BaseSelectCollection(CoreProject coreProject, System.Type modelType)
         {
-            adapter = new BaseCollectionAdapter<BaseSelectionModel>(this, coreProject, T);
+            adapter = new BaseCollectionAdapter<BaseSelectionModel>(this, coreProject, modelType);
         }
 
         /// <summary>
         /// The target list is filled once, right after the source is set.
         /// </summary>
-        internal void SetSourceCollection(ICoreObservableCollection<string> categories)
+        internal void SetSourceCollection(ICoreObservableCollection<string> names)
         {
-            adapter.setSourceCollection(categories);
+            adapter.setSourceCollection(names);
             adapter.CopyListToTarget();
         }
     }
@@ -310,13 +310,13 @@ namespace Harvester.Windows
     internal class BaseCollectionAdapter<T> : ObservableCollectionAdapter<T, string> where T : BaseSelectionModel, new()
     {
         private readonly CoreProject coreProject;
-        private readonly System.Type TT;
+        private readonly System.Type modelType;
 
-        public BaseCollectionAdapter(ICoreObservableCollection<T> maskCollection, CoreProject coreProject, System.Type TT)
+        public BaseCollectionAdapter(ICoreObservableCollection<T> selectCollection, CoreProject coreProject, System.Type modelType)
         {
-            targetCollection = maskCollection;
+            targetCollection = selectCollection;
             this.coreProject = coreProject;
-            this.TT = TT;
+            this.modelType = modelType;
         }
 
         /// <summary>
@@ -325,10 +325,10 @@ namespace Harvester.Windows
         /// </summary>
         public override T old2New(string obj)
         {
-            T mask = (T)System.Activator.CreateInstance(TT);
-            mask.General = coreProject.General;
-            mask.Name = obj;
-            return mask;
+            T model = (T)System.Activator.CreateInstance(modelType);
+            model.General = coreProject.General;
+            model.Name = obj;
+            return model;
         }
 
         /// <summary>

@@ -144,10 +144,10 @@ namespace Harvester.Windows
         [DataMember]
         public GridLength CategoriesHeight { get; set; }
 
-        private PConfigCatigoriesBatchModel _categoriesBatch;
+        private PConfigCategoriesBatchModel _categoriesBatch;
 
         [DataMember]
-        public PConfigCatigoriesBatchModel CategoriesBatch
+        public PConfigCategoriesBatchModel CategoriesBatch
         {
             get { return _categoriesBatch; }
             set
@@ -323,7 +323,7 @@ namespace Harvester.Windows
             IsCategorySelected = false;
             ViewCategory = new ItemValuesList();
             ViewWords = new ItemValuesList();
-            _categoriesBatch = new PConfigCatigoriesBatchModel(this);
+            _categoriesBatch = new PConfigCategoriesBatchModel(this);
             SelectedWords = new ObservableCollection<IItemValue>();
             IsWordSelected = false;
             // Starts as up to date, so a tab switch before any text is loaded does not build a
@@ -474,11 +474,9 @@ namespace Harvester.Windows
                 ExcludedWords = common;
             }
 
-            // This local shadows the field of the same name; it holds the excluded set, not the
-            // category.
-            SortedSet<string> selected = SelectedCategoryExcluded;
+            SortedSet<string> categoryExcluded = SelectedCategoryExcluded;
             SelectedCategoryExcluded = null;
-            SelectedCategoryExcluded = selected;
+            SelectedCategoryExcluded = categoryExcluded;
         }
 
         public void DataAnalyze()
@@ -535,11 +533,11 @@ namespace Harvester.Windows
                 return;
             }
             _isCloudUpdated = true;
-            EnumerableCategory _category = new EnumerableCategory("", new BayesClassifier.ExcludedWords(config.Filters.ClassifierExcludedWords));
+            EnumerableCategory category = new EnumerableCategory("", new BayesClassifier.ExcludedWords(config.Filters.ClassifierExcludedWords));
             // A text that failed to load (null) has no words.
-            _category.TeachCategory(new StringReader(DataView ?? ""));
+            category.TeachCategory(new StringReader(DataView ?? ""));
             ViewWords.Clear();
-            ViewWords.AddRange(_category.storage.Phrases.Select(pair => new WordPairAdapter(pair)).OrderByDescending(o => o.Value).Cast<IItemValue>());
+            ViewWords.AddRange(category.storage.Phrases.Select(pair => new WordPairAdapter(pair)).OrderByDescending(o => o.Value));
         }
 
         #endregion
@@ -554,12 +552,12 @@ namespace Harvester.Windows
         {
             if (IsExcludesFromFile)
             {
-                string s = CoreWorkspace.LoadFile(ExcludesFile);
-                if (!string.IsNullOrWhiteSpace(s))
+                string text = CoreWorkspace.LoadFile(ExcludesFile);
+                if (!string.IsNullOrWhiteSpace(text))
                 {
-                    foreach (string str in s.Split(", ".ToCharArray()))
+                    foreach (string word in text.Split(", ".ToCharArray()))
                     {
-                        ExcludedWords.Add(str);
+                        ExcludedWords.Add(word);
                     }
                 }
             }
@@ -640,7 +638,7 @@ namespace Harvester.Windows
         {
             get
             {
-                return (double) _pair.Value.Count;
+                return _pair.Value.Count;
             }
             set
             {

@@ -39,7 +39,7 @@ namespace Harvester.Windows
         /// <summary>
         /// The batch learning tab; the categories model owns it.
         /// </summary>
-        public PConfigCatigoriesBatchModel CategoriesBatch
+        public PConfigCategoriesBatchModel CategoriesBatch
         {
             get { return Categories.CategoriesBatch; }
         }
