@@ -25,11 +25,10 @@ namespace Harvester.Controls
         public readonly static DependencyProperty LeftProperty = DependencyProperty.Register("Left", typeof(bool), typeof(AllowDenyList), new UIPropertyMetadata(true));
         public readonly static DependencyProperty RightProperty = DependencyProperty.Register("Right", typeof(bool), typeof(AllowDenyList), new UIPropertyMetadata(true));
         /// <summary>
-        /// The name registered here is ItemSelected, the CLR property, which bindings use. It
-        /// differs from the field name.
+        /// The name registered here is ItemSelected, the CLR property, which bindings use.
         /// </summary>
-        public readonly static DependencyProperty SelectedProperty = DependencyProperty.Register("ItemSelected", typeof(BaseSelectionModel), typeof(AllowDenyList), new UIPropertyMetadata(null));
-        public readonly static DependencyProperty SelectedIndex = DependencyProperty.Register("IndexSelected", typeof(int), typeof(AllowDenyList), new UIPropertyMetadata(0));
+        public readonly static DependencyProperty ItemSelectedProperty = DependencyProperty.Register("ItemSelected", typeof(BaseSelectionModel), typeof(AllowDenyList), new UIPropertyMetadata(null));
+        public readonly static DependencyProperty IndexSelectedProperty = DependencyProperty.Register("IndexSelected", typeof(int), typeof(AllowDenyList), new UIPropertyMetadata(0));
 
         public bool Allow
         {
@@ -63,14 +62,14 @@ namespace Harvester.Controls
 
         public BaseSelectionModel ItemSelected
         {
-            get { return (BaseSelectionModel)GetValue(SelectedProperty); }
-            set { SetValue(SelectedProperty, value); }
+            get { return (BaseSelectionModel)GetValue(ItemSelectedProperty); }
+            set { SetValue(ItemSelectedProperty, value); }
         }
 
         public int IndexSelected
         {
-            get { return (int)GetValue(SelectedIndex); }
-            set { SetValue(SelectedIndex, value); }
+            get { return (int)GetValue(IndexSelectedProperty); }
+            set { SetValue(IndexSelectedProperty, value); }
         }
 
         protected CollectionViewSource Items;
@@ -308,8 +307,8 @@ namespace Harvester.Controls
         {
             // A null IsChecked counts as unchecked, which means sorting by name. Both radio
             // buttons call this method.
-            var val = SortScore.IsChecked ?? false;
-            ItemsControl.SetSortField(val ? "Value" : "Name", val);
+            var byScore = SortScore.IsChecked ?? false;
+            ItemsControl.SetSortField(byScore ? "Value" : "Name", byScore);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Harvester.Controls
 
         public static readonly DependencyProperty WordsPositionProperty =
             DependencyProperty.Register("WordsPosition", typeof(int), typeof(CloudTag),
-                                        new UIPropertyMetadata(0, IsWordsPositionChanged));
+                                        new UIPropertyMetadata(0, WordsPositionChanged));
 
         /// <summary>
         /// The timer delays scrolling of the visible view. Each position change restarts the 500 ms
@@ -159,7 +159,7 @@ namespace Harvester.Controls
         {
             // The range is 0 to WordsCount - 10. With fewer than 10 words the upper bound goes
             // negative and Math.Max keeps the position at 0.
-            WordsPosition = Math.Max(0, Math.Min(WordsPosition + (e.Delta / 120), WordsCount - 10));
+            WordsPosition = Math.Max(0, Math.Min(WordsPosition + (e.Delta / System.Windows.Input.Mouse.MouseWheelDeltaForOneLine), WordsCount - 10));
             NotifyPropertyChanged("WordsPosition");
         }
 
@@ -222,7 +222,7 @@ namespace Harvester.Controls
             ((CloudTag)sender).WordsChanged((ItemValuesList)e.OldValue);
         }
 
-        static void IsWordsPositionChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        static void WordsPositionChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             ((CloudTag)sender).WordsPositionChanged();
         }

@@ -54,11 +54,11 @@ namespace Harvester.Controls
             // instead of still showing the previous log.
             o.Grid.Children.Clear();
 
-            var v = o.richLoggers.GetLoggerControl(o.LogName);
+            var control = o.richLoggers.GetLoggerControl(o.LogName);
 
-            if (v != null)
+            if (control != null)
             {
-                o.Grid.Children.Add(v);
+                o.Grid.Children.Add(control);
             }
 
 

@@ -18,21 +18,21 @@ namespace Harvester.Controls
         {
             InitializeComponent();
             
-            var c =new TextBox();
+            var textBox =new TextBox();
             // Settings
-            c.AcceptsReturn = true;
-            c.TextWrapping = TextWrapping.Wrap;
+            textBox.AcceptsReturn = true;
+            textBox.TextWrapping = TextWrapping.Wrap;
             // *** Bind the target property ***
-            Binding b = new Binding();
-            b.Source = this;
-            b.Path = new PropertyPath("Text");
+            Binding binding = new Binding();
+            binding.Source = this;
+            binding.Path = new PropertyPath("Text");
             // The default trigger for TextBox.Text is LostFocus, so this pushes every keystroke
             // into Text instead.
-            b.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             // TextBox.Text binds two-way by default, so the box and Text stay in step both ways.
-            BindingOperations.SetBinding(c, TextBox.TextProperty, b);
+            BindingOperations.SetBinding(textBox, TextBox.TextProperty, binding);
             // Set content
-            this.Content = c;
+            this.Content = textBox;
         }
 
         public string Text

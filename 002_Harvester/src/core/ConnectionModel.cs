@@ -30,8 +30,7 @@ namespace Harvester.core
             {
                 // Read on every access rather than cached, so the model always reflects the URL
                 // the browser is processing now.
-                CoreUrlBase urlbase =_browser.UrlBase();
-                if (urlbase == null) return _urlBlank; else return urlbase; 
+                return _browser.UrlBase() ?? _urlBlank;
             }
         }
 

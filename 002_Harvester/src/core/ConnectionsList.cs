@@ -22,22 +22,22 @@ namespace Harvester.core
             Browser browser = (Browser)sender;
             // One lock for the list: browsers on different threads share maxId and the rows.
             lock (this) {
-                ConnectionModel newConn;
+                ConnectionModel connection;
                 // Id -1 marks a browser not yet seen since the last reset: it takes the next id,
                 // and its row Id - startId is replaced if it exists, otherwise appended.
                 if (browser.Id == -1) {
                     browser.Id = maxId++;
-                    newConn = new ConnectionModel(browser);
+                    connection = new ConnectionModel(browser);
                     int index = browser.Id - startId;
                     if (index < Count)
-                        this[index] = newConn;
-                    else this.Add(newConn);
+                        this[index] = connection;
+                    else this.Add(connection);
                 } else {
                     // Ids below startId come from before the last ResetIds and are ignored.
                     if (browser.Id < startId) return;
-                    else newConn = this[browser.Id - startId];
+                    else connection = this[browser.Id - startId];
                 }
-                newConn.UpdateProperties((BrowserState)state);
+                connection.UpdateProperties((BrowserState)state);
             }
 		}
 

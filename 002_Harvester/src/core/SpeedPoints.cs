@@ -22,14 +22,14 @@ namespace Harvester.core
 		internal void AddPoint(double y)
 		{
             DateTime newTime = DateTime.UtcNow;
-            double periodo_sec =  newTime.Subtract(_oldTime).TotalMilliseconds;
+            double elapsedMs =  newTime.Subtract(_oldTime).TotalMilliseconds;
             // A point is added only when y moves by more than 1% of itself or more than the period
             // in ms has passed, e.g. y 1000 after 995 within the period adds nothing.
-            if ((Math.Abs(y - _oldY) > y/100) || (periodo_sec >_period)) {
+            if ((Math.Abs(y - _oldY) > y/100) || (elapsedMs >_period)) {
 				_oldTime=newTime;
 				// X is seconds since Init, Y the change per period: 500 units over 250 ms with
 				// period 1000 gives 2000. At most 100 points are kept.
-				Add(new DataPoint(newTime.Subtract(_firstTime).TotalSeconds, _period * (y - _oldY) / periodo_sec ));
+				Add(new DataPoint(newTime.Subtract(_firstTime).TotalSeconds, _period * (y - _oldY) / elapsedMs ));
                 _oldY = y;
                 while (Count > 100) RemoveAt(0);
             }

@@ -34,17 +34,17 @@ namespace Harvester.core {
         }
         public string Contacts {
             get {
-                String str = "";
+                String contacts = "";
 
                 foreach (var res in _urlBase.Results().Contacts) {
                     if (res.Count > 0) {
                         // Groups with no entries are skipped; a group "Phone" with two values
                         // gives "Phone:a;b;", and groups follow each other with no separator.
-                        str += res.Name + ":" +res.Aggregate("", (current, value) => current + value.Name + ";");
+                        contacts += res.Name + ":" +res.Aggregate("", (current, value) => current + value.Name + ";");
                     }
                 }
 
-                return str;
+                return contacts;
             }
         }
         public bool IsWritten
